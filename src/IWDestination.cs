@@ -1,0 +1,14 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class IWDestination : MonoBehaviour {
+	public IWDestinationType Type = IWDestinationType.IWDestination1;
+	public TrafficWaypoint Waypoint;
+	public IWAsset Asset;
+	[SerializeField][HideInInspector] private IWDirection _accessFrom;
+	
+	public IWDirection AccessFrom {
+		get { return _accessFrom; } 
+		set { _accessFrom = value; }
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class IWMaterialSwap {
+	public Material Base;
+	public Material Override;
+}

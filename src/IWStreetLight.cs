@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class IWStreetLight : IWAsset
+{
+	/// <summary>
+	/// Lights follow day or night only when enabled; with no climate instance they are left as they
+	/// are.
+	/// </summary>
+	void OnEnable()
+	{
+		if (IWClimate.Instance)
+		{
+			Light[] lights = GetComponentsInChildren<Light>();
+
+			foreach (Light l in lights)
+			{
+				l.enabled = IWClimate.Instance.Night;
+			}
+		}
+	}
+}
