@@ -55,7 +55,7 @@ public class CTSGameManager : CarGameManager
         {
             if (_stats == null)
             {
-                _stats = LocalPlayer.Instance().ActiveProfile.AddStats();
+                _stats = global::LocalPlayer.Instance().ActiveProfile.AddStats();
                 _stats.VehicleId = this._local.VehicleID;
             }
             return _stats;

@@ -73,7 +73,7 @@ public class CTSMenuSheet : MenuSheet
 	// Event handlers
 	public void OnAddFundsBtn()
 	{
-		AddFunds.Show(_local.AdValue, _local.Ads.IsRewardedVideoReady(), OnFundsIapCallback, OnFundsAdCallback);
+		AddFunds.Show(_local.AdValue, _local.Ads.IsRewardedVideoReady(), OnFundsIapCallback, OnFundsAdCallback, null);
 	}
 
 	void OnFundsIapCallback(object args)

@@ -12,7 +12,7 @@ public class GarageSheet : CTSMenuSheet
     public MenuSheet PowerTrain;
     public WheelsSheet Wheels;
     public PaintsSheet Paints;
-    public AccessoriesSheet Accessories;
+    public AccessorySheet Accessories;
     public Transform VehicleSpawnLocation;
     public CameraPathAnimator ToWheelsAnim;
     public CameraPathAnimator ToAccessoriesAnim;

@@ -106,7 +106,7 @@ public class LightTruck : VehicleInputManager
             trailer.Detach();
             lc.gameObject.SetActive(true);
             if( lc.CargoRenderer!=null ) {
-                if( !SSTools.IsParentTransform(lc.CargoRenderer.transform, trailer.Transf) ) {
+                if( !GameManager.IsParentTransform(lc.CargoRenderer.transform, trailer.Transf) ) {
                     lc.CargoRenderer.gameObject.SetActive(false);
                 }
             }

@@ -88,7 +88,7 @@ public class TurnSignals : MonoBehaviour
 		
 		if (_phaseCallback != null)
 		{
-			_phaseCallback(_left, _right, false);
+			_phaseCallback(new object[]{_left, _right, false});
 		}
 		
 	}
@@ -122,7 +122,7 @@ public class TurnSignals : MonoBehaviour
 					_onphase = !_onphase;
 					_phaseTime = Time.time + 0.2f;
 					if (_phaseCallback != null)
-						_phaseCallback(_left, _right, true);
+						_phaseCallback(new object[]{_left, _right, true});
 					
 					_phaseEventDone = false;
 					NGUITools.PlaySound(BlinkAudio, 0.3f);
@@ -138,7 +138,7 @@ public class TurnSignals : MonoBehaviour
 				{
 					_phaseEventDone = true;
 					if (_phaseCallback != null)
-						_phaseCallback(_left, _right, false);
+						_phaseCallback(new object[]{_left, _right, false});
 				}
 				
 				if (intensityValue > startValue)
@@ -184,7 +184,7 @@ public class TurnSignals : MonoBehaviour
 					DirRightMat.SetFloat("_Intensity", InitialIntensity);
 					if (_phaseCallback != null)
 					{
-						_phaseCallback(_left, _right, false);
+						_phaseCallback(new object[]{_left, _right, false});
 					}
 				}
 			}

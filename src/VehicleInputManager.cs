@@ -1174,7 +1174,7 @@ public class VehicleInputManager : CarController {
             // every type value.
             bool show = accessories[(int)a.Type] == a.ID;
             a.Show(show);
-            if (a.Type == AccessoryProperties.AccessoryType.Exhaust && show)
+            if (a.Type == AccessoryType.Exhaust && show)
             {
                 // Get the exhaust particle systems
                 ParticleSystem[] exhausts = a.gameObject.GetComponentsInChildren<ParticleSystem>(true);

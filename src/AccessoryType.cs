@@ -1,0 +1,4 @@
+/// <summary>
+/// Accessory slots of a vehicle; the value indexes VehicleProperties.Accessories.
+/// </summary>
+public enum AccessoryType { Exhaust, Lights }

@@ -1,0 +1,9 @@
+/// <summary>
+/// Kind of cargo a depot sends or receives.
+/// </summary>
+public enum CargoType
+{
+    General,
+    Liquid,
+    Heavy
+}

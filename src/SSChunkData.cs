@@ -1,0 +1,6 @@
+/// <summary>
+/// Generic chunk of saved data; named only in AOTDummy so AOT compilers generate its instances.
+/// </summary>
+public class SSChunkData<T>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Sheet for choosing a save game; nothing opens it yet.
+/// </summary>
+public class SelectSaveSheet : MenuSheet
+{
+}
