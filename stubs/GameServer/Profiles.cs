@@ -90,13 +90,12 @@ namespace GameServer
             return r;
         }
 
-        // Stores the save when ss is LocalPlayer.GetSaveSerial(save, savekey, offset); the save key then changes.
+        // Stores the save when ss is LocalPlayer.GetSaveSerial(save, savekey, offset); the key stays (the game never learns a new one).
         private bool StoreSave(Profile p, string save, string ss)
         {
             string off = Catalogue.offset;
             if (save == null || ss != Convert.ToBase64String(MD5.HashData(Utf8(off + p.SaveKey + save + off)))) return false;
             p.Save = save;
-            p.SaveKey = Hex();
             return true;
         }
 
