@@ -918,6 +918,7 @@ public class CTSGameManager : CarGameManager
         }
         else
         {
+            this._spawnNavigate = true;
             _iw.InitializePlayer(playerComponent);
         }
 

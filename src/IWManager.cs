@@ -130,6 +130,8 @@ public class IWManager : MonoBehaviour
             cd.Data = e.Value as System.Collections.IDictionary;
             _cells[e.Key] = cd;
         }
+        // The map is read at once, so the world is ready for the spawn.
+        _ready = true;
     }
 
     public void ClearWorld()

@@ -90,10 +90,14 @@ namespace GameServer
                     catch (Exception e) { reply = Fail("errServer", "errorLong", e.Message); }
                 }
                 byte[] b = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(reply, JsonOptions));
-                ctx.Response.ContentType = "application/json";
-                ctx.Response.ContentLength64 = b.Length;
-                ctx.Response.OutputStream.Write(b, 0, b.Length);
-                ctx.Response.Close();
+                try
+                {
+                    ctx.Response.ContentType = "application/json";
+                    ctx.Response.ContentLength64 = b.Length;
+                    ctx.Response.OutputStream.Write(b, 0, b.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception) { return; } // stopped while replying
             }
         }
 
