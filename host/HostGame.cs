@@ -39,6 +39,7 @@ public static class HostGame
             case "tap": Tap(a[1], a.Length > 2 ? a[2] : null); return "";
             case "press": Find(a[1]).SendMessage("OnPress", true); return "";
             case "release": Find(a[1]).SendMessage("OnPress", false); return "";
+            case "slide": Find(a[1]).GetComponent<UISlider>().value = float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture); return "";
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); return "";
             case "show": return Show();
             default: return "unknown command: " + a[0] + "\n";

@@ -80,9 +80,9 @@ public class OptionsSheet : MenuSheet
             TweenVolume tv = GetMenuAudio().GetComponent<TweenVolume>();
             if (tv != null)
             {
-                // Updates the tween's start volume so a later fade starts from the new music
-                // level, not the old one.
-                tv.from = _local.MusicVolume;
+                // Updates the tween's full volume (its to value) so a later fade starts from the new
+                // music level, not the old one.
+                tv.to = _local.MusicVolume;
             }
 
             _local.Save(_data);
