@@ -44,6 +44,7 @@ public static partial class Catalogue
             {
                 w.FrontMesh = new Mesh { name = w.Name + " front" };
                 w.RearMesh = new Mesh { name = w.Name + " rear" };
+                if (k > 0) w.SecondMaterial = Mat(w.Name + " rim", Color.gray);
             });
             vp.Paints = Items<PaintProperties>(vp.gameObject, items, "paint", (p, it, k) => p.Mat = Mat(p.Name, Palette[k % Palette.Length]));
             vp.Prefab = BuildVehicle(v, items);

@@ -65,6 +65,8 @@ public class AccessorySheet : CTSMenuSheet
 		foreach (Transform t in items)
 			DestroyImmediate(t.gameObject);
 
+		_accessories = new List<AccessoryProperties>(System.Array.FindAll(_vim.Accessories, a => a.Type == _type));
+
 		// reset current if different
 		if (_current != null && _current.Type != _type)
 			_current = null;

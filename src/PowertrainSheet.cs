@@ -86,9 +86,7 @@ public class PowertrainSheet : CTSMenuSheet
             Tag tag = o.GetComponent<Tag>();
             tag.ObjectValue = value;
 
-            // If no engine matches ActiveEngine, _initialCenterOn keeps the transform from an
-            // earlier fill, which has been destroyed by now.
-            if (_vehicle.ActiveEngine == value.ID)
+            if (_vehicle.GetEngine().ID == value.ID)
             {
                 _initialCenterOn = o.transform;
             }
