@@ -91,6 +91,7 @@ public class MenuGameManager : MonoBehaviour
             // syncstats marks the first menu visit of this run.
             syncstats = true;
             _local.SaveGameLoaded = true;
+            IAPManager.Instance.Initialize(_local);
         }
         _local.RealGameplay = true;        
 

@@ -79,11 +79,12 @@ public class ShopSheet : CTSMenuSheet
         UpdateBuyInfo();
     }
 
-    // Owned store-only products (vehicles, items, no ads) cannot be bought again.
+    // Owned store-only products (vehicles, items, no ads) cannot be bought again; funds packs
+    // (consumables) can, although a purchase adds their id to the player's purchases too.
     private void UpdateBuyInfo()
     {
         string id = _current.definition.id;
-        bool owned = _local.IsIap(id);
+        bool owned = _current.definition.type == ProductType.NonConsumable && _local.IsIap(id);
         ItemPrice.text = owned ? "Owned" : _local.IsFreeIap(id) ? "Free!" : _current.metadata.localizedPriceString;
         BuyBtn.isEnabled = !owned;
     }
