@@ -88,7 +88,7 @@ public class Profile {
     public Stats GetNextStats() {
         IList l = Stats;
         if( l.Count>0 ) {
-            return new Stats(l[l.Count-1] as IDictionary);
+            return new Stats(l[0] as IDictionary);
         }
         return null;
     }
