@@ -39,12 +39,18 @@ public static class HostGame
             case "tap": Tap(a[1], a.Length > 2 ? a[2] : null); return "";
             case "press": Find(a[1]).SendMessage("OnPress", true); return "";
             case "release": Find(a[1]).SendMessage("OnPress", false); return "";
-            case "slide": Find(a[1]).GetComponent<UISlider>().value = float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture); return "";
+            case "slide": Find(a[1]).GetComponent<UISlider>().value = F(a[2]); return "";
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); return "";
+            case "axis": Input.SetAxis(a[1], F(a[2])); return "";
+            case "button": Input.SetButton(a[1], a[2] == "down"); return "";
+            case "tilt": Input.acceleration = new Vector3(F(a[1]), 0f, -1f); return "";
+            case "pad": Input.JoystickNames = new[] { a[1] }; return "";
             case "show": return Show();
             default: return "unknown command: " + a[0] + "\n";
         }
     }
+
+    static float F(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 
     static GameObject Find(string path) => Runtime.FindByPath(path) ?? throw new ArgumentException("no active object " + path);
 

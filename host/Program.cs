@@ -17,7 +17,7 @@ public static class Program
             else scene = args[i];
         }
         GameServer.Server server = HostGame.Start(scene, prefs, api);
-        Console.WriteLine("Commands: frames N | tap PATH [METHOD] | press PATH | release PATH | slide PATH VALUE | key NAME | show | quit");
+        Console.WriteLine("Commands: frames N | tap PATH [METHOD] | press PATH | release PATH | slide PATH VALUE | key NAME | axis NAME VALUE | button NAME down|up | tilt X | pad NAME | show | quit");
         string line;
         while (!Runtime.QuitRequested && (line = Console.ReadLine()) != null)
         {

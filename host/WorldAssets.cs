@@ -62,18 +62,23 @@ public static class WorldAssets
         GameObject ground = Scenes.Node("Ground", c.gameObject);
         ground.layer = 12;
         Box(ground, new Vector3(Size, 1, Size), false).center = new Vector3(0, -0.5f, 0);
+        var outs = new System.Collections.Generic.List<TrafficWaypoint>();
         for (int s = 1; s <= 8; s <<= 1)
         {
             IWDirection side = (IWDirection)s;
             if ((roads & side) == 0) continue;
             Vector3 n = side == IWDirection.IWNorth ? Vector3.forward : side == IWDirection.IWSouth ? Vector3.back : side == IWDirection.IWWest ? Vector3.left : Vector3.right;
             TrafficWaypoint entry = Lane(c, side + "Entry", n, -n), exit = Lane(c, side + "Exit", n, n);
-            entry.Destinations = new[] { exit };
+            entry.Opposite = exit;
+            exit.Opposite = entry;
+            outs.Add(exit);
             string f = side.ToString().Substring(2);
             typeof(IWCell).GetField("Traffic" + f + "Entries").SetValue(c, new[] { entry });
             typeof(IWCell).GetField("Traffic" + f + "Exits").SetValue(c, new[] { exit });
             if ((exits & side) != 0) typeof(IWCell).GetField(f + "Arrow").SetValue(c, Arrow(c, f + "Arrow"));
         }
+        // Traffic entering by a road leaves by any other.
+        foreach (TrafficWaypoint x in outs) x.Opposite.Destinations = outs.FindAll(o => o != x).ToArray();
         return c;
     }
 
@@ -140,6 +145,7 @@ public static class WorldAssets
             if (i == 3) c.transform.localRotation = Quaternion.Euler(70, 0, 0);
             vim.DrivingCameras[i] = c.transform;
         }
+        Scenes.DrivingParts(go, vim);
     }
 
     static GameObject Lamp(GameObject go, string name)

@@ -12,8 +12,12 @@ public static partial class Scenes
         WorldAssets.Build();
         Runtime.RegisterScene("Levelloader", () => Add<LevelLoader>(null, "Loader"));
         Runtime.RegisterScene("IW_World", BuildWorld);
-        Runtime.RegisterScene(TrafficScene, () => { });
+        RegisterTraffic();
     }
+
+    // Hooks of host/WorldTraffic.cs: the traffic scene and the weather, street light and effect zone assets.
+    static partial void RegisterTraffic();
+    static partial void AddWeather(IWClimate climate);
 
     static void BuildWorld()
     {
@@ -47,6 +51,7 @@ public static partial class Scenes
         gm.MainCamera = cam;
         gm.GameDataPrefab = Catalogue.GameDataPrefab;
         gm.TrafficLevel = TrafficScene;
+        gm.LightCargoPrefab = Catalogue.LightCargoPrefab;
         // The inspector's test vehicle, driven when the world is started without the menu.
         gm.LocalTestVehicle = 3;
         ButtonPlayerInput bi = Add<ButtonPlayerInput>(ui, "Buttons");
@@ -60,7 +65,7 @@ public static partial class Scenes
         ai.Steering.value = ai.Accelerator.value = 0.5f;
         ai.SteerObject = ai.Steering.gameObject;
         ai.AccelObject = ai.Accelerator.gameObject;
-        gm.PlayerInput = new[] { Controls(Add<TiltPlaceholderInput>(ui, "Tilt")), Controls(bi), Controls(ai) };
+        gm.PlayerInput = new[] { Controls(Tilt(ui)), Controls(bi), Controls(ai) };
 
         SSNotification n = Add<SSNotification>(ui, "Notification");
         n.Label = Label(n.gameObject, "Label");
@@ -77,6 +82,7 @@ public static partial class Scenes
         Tween<TweenAlpha>(black.gameObject, t => t.duration = 0.5f);
         black.gameObject.AddComponent<OverlayManager>();
         BuildGameMenu(ui);
+        AddWeather(c);
     }
 
     // The in-game menu: its buttons are wired by CTSGameManager.Start, the dialogs' buttons to the
@@ -211,13 +217,4 @@ public static partial class Scenes
         name = name, time = time, SunIntensity = light, SunColor = Color.white, SunAngle = new Vector3(time * 360f - 90f, -30f, 0f),
         FogColor = Color.gray, FogStart = far / 4, FogEnd = far, AmbientColor = Color.white * light, SkyColor = Color.blue * light, CameraFarClip = far
     };
-}
-
-/// <summary>Placeholder for the tilt input (InputMode.eTilt), which has no class yet: gives no input.</summary>
-public class TiltPlaceholderInput : PlayerInput
-{
-    public override void GetInput(out float throttleInput, out float brakeInput, out float steerInput, out float handbrakeInput)
-    {
-        throttleInput = brakeInput = steerInput = handbrakeInput = 0f;
-    }
 }

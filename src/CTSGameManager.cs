@@ -855,7 +855,7 @@ public class CTSGameManager : CarGameManager
         GameMenuHelper gmh = GameMenuHelper.Instance;
         // Camera indices are 0-based; the label shows them from 1.
         gmh.CameraName.text = String.Format("{0}", this._local.DriveCam + 1);
-        PlayerInput pi = this.PlayerInput[(int)this._local.InputMode];
+        PlayerInput pi = IsGamepad() ? this._gamepadInput : this.PlayerInput[(int)this._local.InputMode];
 
         GearboxType gearbox = this._local.Gearbox;
         if (!this._local.RealGameplay)

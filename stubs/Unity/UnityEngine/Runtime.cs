@@ -441,6 +441,7 @@ namespace UnityEngine
             WWW.CompletePending();
             Debug.Lines.Clear();
             QualitySettings._level = 1;
+            Random.InitState(12345);
             AudioListener.pause = false;
         }
     }

@@ -99,6 +99,7 @@ public class Drivetrain : MonoBehaviour
     /// <summary>One physics step: gear selection, engine, fuel, then speed.</summary>
     public void Step(float throttle, float brake, float clutch, bool startEngine, int targetGear, float dt)
     {
+        throttle = Mathf.Clamp01(throttle);
         if (targetGear >= 0 && targetGear < gearRatios.Length) gear = targetGear;
         if (startEngine) StartEngine();
         if (automatic && _running && gear >= first)
