@@ -67,6 +67,7 @@ public static partial class Catalogue
             cp.TrailerMaterialSlot = 1;
         }
         foreach (GameServer.Product p in Data.iap) StandInStore.SetProduct(p.id, p.title, p.price, p.description);
+        AddCargoParts();
     }
 
     /// <summary>The items of one kind as T children of parent, with the catalogue's id, name, price,
@@ -142,4 +143,5 @@ public static partial class Catalogue
     }
 
     static partial void AddDrivingParts(GameObject vehiclePrefab, bool lightTruck);
+    static partial void AddCargoParts();
 }

@@ -2228,8 +2228,8 @@ public class CTSGameManager : CarGameManager
                     cc.RemoveParking();
                 }
             }
-            // The cargo inside the trailer goes back to its "c|id" pool and the trailer to its
-            // "t|type" pool.
+            // The cargo inside the trailer goes back to its "c|id" pool and the trailer to the
+            // pool it was taken from.
             GameObject lcargo = cb.DetachCargo();
             cb.Job = null;
             if (lcargo != null)
@@ -2238,7 +2238,7 @@ public class CTSGameManager : CarGameManager
                 this.ReleaseCacheObject("c|" + ct.IntValue.ToString(),
                                         lcargo);
             }
-            this.ReleaseCacheObject("t|" + cb.BaseType().ToString(), 
+            this.ReleaseCacheObject(cb.GetCacheKey(), 
                                     cb.gameObject);
             cb.Reset();
             this._job = null;

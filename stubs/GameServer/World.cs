@@ -57,6 +57,7 @@ namespace GameServer
             if (cargo.Count == 0) cargo = Catalogue.cargo;
             Cargo k = cargo[_rnd.Next(cargo.Count)];
             List<int> bits = Enumerable.Range(0, 30).Select(i => 1 << i).Where(b => (d.AvailableTrailers & b) != 0).ToList();
+            if (d.Regular == 0) bits.Add(0); // light cargo goes without a trailer too
             return new Job { Id = ++_jobIds, CargoId = k.id, Name = k.name, Weight = k.weight, Light = d.Regular == 0 ? 1 : 0,
                 Trailer = bits.Count == 0 ? 0 : bits[_rnd.Next(bits.Count)], CargoType = d.AvailableCargo, From = d };
         }
