@@ -432,6 +432,7 @@ namespace UnityEngine
             _loadedScenes.Clear();
             _assetRoot = null;
             _fixedAccumulator = 0;
+            FrameTime = 1f / 60f;
             ActiveScene = null;
             QuitRequested = false;
             Errors.Clear();
