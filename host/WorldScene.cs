@@ -13,11 +13,14 @@ public static partial class Scenes
         Runtime.RegisterScene("Levelloader", () => Add<LevelLoader>(null, "Loader"));
         Runtime.RegisterScene("IW_World", BuildWorld);
         RegisterTraffic();
+        RegisterServices();
     }
 
     // Hooks of host/WorldTraffic.cs: the traffic scene and the weather, street light and effect zone assets.
     static partial void RegisterTraffic();
     static partial void AddWeather(IWClimate climate);
+    // Hook of host/WorldServices.cs: the service parts of the world's assets.
+    static partial void RegisterServices();
 
     static void BuildWorld()
     {

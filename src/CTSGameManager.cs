@@ -852,6 +852,7 @@ public class CTSGameManager : CarGameManager
         Drivetrain drivetrain = _localVehicle.GetComponent<Drivetrain>();
         Axles axles = _localVehicle.GetComponent<Axles>();
         _vim = _localVehicle.GetComponent<VehicleInputManager>();
+        this._checkFuel = true;
         GameMenuHelper gmh = GameMenuHelper.Instance;
         // Camera indices are 0-based; the label shows them from 1.
         gmh.CameraName.text = String.Format("{0}", this._local.DriveCam + 1);

@@ -32,8 +32,10 @@ public class OverlayManager : MonoBehaviour
         return _playing;
     }
 
+    // Black counts as playing until the fade-in that follows has finished.
     public void SetBlack()
     {
+        _playing = true;
         TweenAlpha ta = Fade();
         ta.enabled = false;
         ta.tweenFactor = 1f;

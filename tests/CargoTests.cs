@@ -20,7 +20,7 @@ public class CargoTests
 
     /// <summary>The menu connected to the server, the player owning the vehicle, then the world
     /// entered at spawn as the loading sheet does it; setup runs before.</summary>
-    static TestGame Start(int vehicle, string spawn, Action<TestGame> setup = null)
+    internal static TestGame Start(int vehicle, string spawn, Action<TestGame> setup = null)
     {
         var g = new TestGame();
         g.WaitNote("Connected to server!");
@@ -54,7 +54,7 @@ public class CargoTests
     }
 
     /// <summary>A point x, z of cell (its centre at 0, 0) in the world's present coordinates.</summary>
-    static Vector3 At(string cell, float x, float z)
+    internal static Vector3 At(string cell, float x, float z)
     {
         IWCell c = IWPlayer.Instance.Cell;
         string[] k = cell.Split('_');
@@ -65,7 +65,7 @@ public class CargoTests
 
     /// <summary>Drives with the buttons toward x, z of cell as a player steers, at about speed m/s,
     /// until done, then brakes to a stop, at 20 frames a second.</summary>
-    static void DriveTo(TestGame g, string cell, float x, float z, Func<bool> done, float speed = 5f)
+    internal static void DriveTo(TestGame g, string cell, float x, float z, Func<bool> done, float speed = 5f)
     {
         Runtime.FrameTime = 0.05f;
         try
@@ -97,7 +97,7 @@ public class CargoTests
 
     /// <summary>Drives up to the cargo at spawn of cell, taps the trailer button and takes the
     /// destination named (the first row when null).</summary>
-    static CargoBase TakeJob(TestGame g, string cell, int spawn, string destination = null)
+    internal static CargoBase TakeJob(TestGame g, string cell, int spawn, string destination = null)
     {
         Spawn(g, cell, spawn, () => Shown(Menu + "Trailer"));
         CargoBase cb = CargoBase.current;
