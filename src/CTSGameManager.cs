@@ -939,11 +939,11 @@ public class CTSGameManager : CarGameManager
             if ((dict != null) && dict.Contains("CargoCenter"))
             {
                 IList cc = dict["CargoCenter"] as IList;
-                // Needs more than three entries, though index 2 is the light-cargo flag (1 means
-                // light).
+                // Index 2 is the depot's RegularTruck flag; a light truck serves the depots
+                // without it (0).
                 if (cc.Count > 3)
                 {
-                    return (Convert.ToInt32(cc[2]) == 1);
+                    return (Convert.ToInt32(cc[2]) == 0);
                 }
             }
         }

@@ -451,8 +451,9 @@ public class IWManager : MonoBehaviour
 
     /// <summary>
     /// Breadth-first search over (cell, entry side) from the cell entered by entry: a cell is left
-    /// by any exit but the one it was entered by (unless it is its only exit) into the neighbour
-    /// that has the facing exit. Returns up to count routes to distinct cells passing isTarget.
+    /// by any exit but the one it was entered by (unless it is its only exit, or a depot or fuel
+    /// station, whose yard the truck turns in) into the neighbour that has the facing exit.
+    /// Returns up to count routes to distinct cells passing isTarget.
     /// </summary>
     private IWRouteData[] Search(IWCell from, IWDirection entry, int count, Func<string, IWDirection, bool> isTarget)
     {
@@ -477,7 +478,7 @@ public class IWManager : MonoBehaviour
             for (int s = 1; s <= 8; s <<= 1)
             {
                 IWDirection d = (IWDirection)s;
-                if (c == null || !c.IsExit(d) || (d == cur.Item2 && c.Exits != d))
+                if (c == null || !c.IsExit(d) || (d == cur.Item2 && c.Exits != d && !(c is IWCargoCell) && !(c is IWFuelStationCell)))
                 {
                     continue;
                 }
