@@ -5,13 +5,12 @@ using UnityEngine;
 /// or takes the units the ad value buys (at most what fits) for free after an ad. The amounts go
 /// to the callbacks as boxed ints.
 /// </summary>
-public class BuyFuelUI : MonoBehaviour
+public class BuyFuelUI : FadeDialog
 {
     public UILabel AmountLbl;
     public UILabel PayLbl;
     public UILabel AdLbl;
 
-    private bool _done;
     private int _amount;
     private int _adAmount;
     private SSTools.CallbackArg _onBuyCallback;
@@ -21,11 +20,10 @@ public class BuyFuelUI : MonoBehaviour
     public void Show(float tank, float fuel, float price, int adValue, bool ads,
         SSTools.CallbackArg buy, SSTools.CallbackArg ad, SSTools.Callback cancel)
     {
-        _done = false;
         _onBuyCallback = buy;
         _onAdCallback = ad;
         _onCancelCallback = cancel;
-        gameObject.SetActive(true);
+        FadeIn();
 
         _amount = Mathf.Max(0, Mathf.FloorToInt(tank - fuel));
         _adAmount = price > 0f ? Mathf.Min(_amount, Mathf.FloorToInt(adValue / price)) : _amount;
@@ -35,11 +33,6 @@ public class BuyFuelUI : MonoBehaviour
         ads = ads && _adAmount > 0;
         AdLbl.text = ads ? "Get " + _adAmount + " for free!" : "Free fuel not available!";
         AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
-
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.onFinished.Clear();
-        ta.value = 0f;
-        ta.PlayForward();
     }
 
     public void OnBuy()
@@ -58,17 +51,5 @@ public class BuyFuelUI : MonoBehaviour
     {
         if (Close() && _onCancelCallback != null)
             _onCancelCallback();
-    }
-
-    // Hides first, so the callback may open another dialog; false when already closed.
-    bool Close()
-    {
-        if (_done)
-            return false;
-        _done = true;
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.SetOnFinished(() => { gameObject.SetActive(false); });
-        ta.PlayReverse();
-        return true;
     }
 }

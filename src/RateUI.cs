@@ -3,47 +3,30 @@ using UnityEngine;
 /// <summary>
 /// Rating prompt: OK rates the game (the server rewards it), Later closes the prompt.
 /// </summary>
-public class RateUI : MonoBehaviour
+public class RateUI : FadeDialog
 {
     public UILabel RewardLbl;
 
-    private bool _done;
     private SSTools.Callback _onOkCallback;
     private SSTools.Callback _onLaterCallback;
 
     public void Show(int adValue, SSTools.Callback ok, SSTools.Callback later)
     {
-        _done = false;
         _onOkCallback = ok;
         _onLaterCallback = later;
-        gameObject.SetActive(true);
+        FadeIn();
         RewardLbl.text = "Rate us and get $" + adValue + "!";
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.onFinished.Clear();
-        ta.value = 0f;
-        ta.PlayForward();
     }
 
     public void OnOk()
     {
-        Close(_onOkCallback);
+        if (Close() && _onOkCallback != null)
+            _onOkCallback();
     }
 
     public void OnLater()
     {
-        Close(_onLaterCallback);
-    }
-
-    // Hides first, so the callback may open another dialog.
-    void Close(SSTools.Callback callback)
-    {
-        if (_done)
-            return;
-        _done = true;
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.SetOnFinished(() => { gameObject.SetActive(false); });
-        ta.PlayReverse();
-        if (callback != null)
-            callback();
+        if (Close() && _onLaterCallback != null)
+            _onLaterCallback();
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 /// for an ad (UpdateAdStatus reports the outcome); OK closes it and passes the funds change
 /// (reward + bonus + the ad value once the ad bonus is credited) as a boxed int.
 /// </summary>
-public class RewardUI : MonoBehaviour
+public class RewardUI : FadeDialog
 {
     public UILabel RewardLbl;
     public UILabel DistanceLbl;
@@ -15,7 +15,6 @@ public class RewardUI : MonoBehaviour
     public UILabel TotalLbl;
     public UILabel AdLbl;
 
-    private bool _done;
     private int _change;
     private SSTools.CallbackArg _onOkCallback;
     private SSTools.Callback _onBonusAdCallback;
@@ -23,11 +22,10 @@ public class RewardUI : MonoBehaviour
     public void Show(int adValue, bool ads, int reward, int distance, int fuel, int bonus, string objective,
         int total, int change, SSTools.CallbackArg ok, SSTools.Callback bonusAd)
     {
-        _done = false;
         _change = reward + bonus;
         _onOkCallback = ok;
         _onBonusAdCallback = bonusAd;
-        gameObject.SetActive(true);
+        FadeIn();
         RewardLbl.text = "$" + reward;
         DistanceLbl.text = distance + " km";
         FuelLbl.text = fuel.ToString();
@@ -36,10 +34,6 @@ public class RewardUI : MonoBehaviour
         ChallengeLbl.text = objective + ": " + total + " + " + change;
         TotalLbl.text = "$" + _change;
         UpdateAdStatus(ads, adValue, false);
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.onFinished.Clear();
-        ta.value = 0f;
-        ta.PlayForward();
     }
 
     // done: the ad bonus of adValue was credited; otherwise ready tells if an ad can be shown.
@@ -65,13 +59,7 @@ public class RewardUI : MonoBehaviour
 
     public void OnOk()
     {
-        if (_done)
-            return;
-        _done = true;
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.SetOnFinished(() => { gameObject.SetActive(false); });
-        ta.PlayReverse();
-        if (_onOkCallback != null)
+        if (Close() && _onOkCallback != null)
             _onOkCallback(_change);
     }
 }

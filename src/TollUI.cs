@@ -4,32 +4,26 @@ using UnityEngine;
 /// Toll gate or ferry dialog: pay the price (the gate's share of the ad value), pass for free
 /// after an ad when one is ready, or cancel.
 /// </summary>
-public class TollUI : MonoBehaviour
+public class TollUI : FadeDialog
 {
     public UILabel TitleLbl;
     public UILabel PayLbl;
     public UILabel AdLbl;
 
-    private bool _done;
     private SSTools.Callback _onBuyCallback;
     private SSTools.Callback _onAdCallback;
     private SSTools.Callback _onCancelCallback;
 
     public void Show(int adValue, IWTollGate gate, bool ads, SSTools.Callback buy, SSTools.Callback ad, SSTools.Callback cancel)
     {
-        _done = false;
         _onBuyCallback = buy;
         _onAdCallback = ad;
         _onCancelCallback = cancel;
-        gameObject.SetActive(true);
+        FadeIn();
         TitleLbl.text = gate != null && gate.Ferry ? "Ferry ticket" : "Toll gate";
         PayLbl.text = "Pay $" + Mathf.RoundToInt(adValue * (gate != null ? gate.PriceInAdValue : 0f));
         AdLbl.text = ads ? "Free pass!" : "Free pass not available!";
         AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.onFinished.Clear();
-        ta.value = 0f;
-        ta.PlayForward();
     }
 
     public void OnBuy()
@@ -47,16 +41,9 @@ public class TollUI : MonoBehaviour
         Close(_onCancelCallback);
     }
 
-    // Hides first, so the callback may open another dialog.
     void Close(SSTools.Callback callback)
     {
-        if (_done)
-            return;
-        _done = true;
-        TweenAlpha ta = GetComponent<TweenAlpha>();
-        ta.SetOnFinished(() => { gameObject.SetActive(false); });
-        ta.PlayReverse();
-        if (callback != null)
+        if (Close() && callback != null)
             callback();
     }
 }
