@@ -38,7 +38,7 @@ namespace GameServer
 
     public class Profile
     {
-        public int Id, Funds, Jobs, StatSerial, Vehicle, Bonus, ChallengeValue;
+        public int Id, Funds, Jobs, StatSerial, Vehicle, ChallengeValue;
         public string UniqueId, Name, Device, SaveKey, Token, Save;
         public bool Rated, Password, ChallengePaid;
         public List<int> Items = new List<int>();

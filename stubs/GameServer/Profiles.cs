@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text.Json;
 
 namespace GameServer
 {
@@ -70,9 +71,9 @@ namespace GameServer
             p.Token = Hex();
             p.Device = Str(q, "device") ?? p.Device;
             Unlock(p);
-            double day = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0 % c.dayLength / c.dayLength;
+            double day = Now % c.dayLength / c.dayLength;
             Dictionary<string, object> r = Ok("funds", p.Funds, "jobs", p.Jobs, "fuelprice", c.fuelPrice, "advalue", c.adValue,
-                "token", p.Token, "statserial", p.StatSerial, "secure", false, "timeofday", day, "daylength", c.dayLength,
+                "token", p.Token, "statserial", p.StatSerial, "secure", p.Password, "timeofday", day, "daylength", c.dayLength,
                 "savekey", p.SaveKey, "items", p.Items, "vehicles", p.Vehicles, "iap", p.Iap, "freeiap", p.FreeIap, "dux", ++_dux);
             if (Info != null) r["info"] = Info;
             if (ChallengeActive) r["challenge"] = c.challenge.objective;
@@ -167,7 +168,7 @@ namespace GameServer
             {
                 if (!p.FreeIap.Remove(id)) return Fail("errFreeIAP");
             }
-            else if (string.IsNullOrEmpty(receipt) || receipt == "invalid")
+            else if ((receipt = ReceiptTransaction(receipt, id)) == null)
             {
                 return Fail("errIAPReceipt");
             }
@@ -188,6 +189,22 @@ namespace GameServer
                 if (pr.funds == 0 && !p.Iap.Contains(id)) p.Iap.Add(id);
             }
             return Ok("iapid", id, "funds", p.Funds, "items", p.Items, "vehicles", pr.vehicles);
+        }
+
+        // The transaction id of a store receipt (JSON naming the product and a transaction), or null.
+        // The store's signature can only be checked by the store's own validator, in the game.
+        private static string ReceiptTransaction(string receipt, string productId)
+        {
+            try
+            {
+                JsonElement r = JsonDocument.Parse(receipt).RootElement;
+                string t = r.GetProperty("TransactionID").GetString();
+                return r.GetProperty("ProductID").GetString() == productId && !string.IsNullOrEmpty(t) ? t : null;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         private Dictionary<string, object> Refund(Profile p, string id)

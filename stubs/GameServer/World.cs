@@ -138,12 +138,14 @@ namespace GameServer
             Job j = p.Current;
             if (j == null || j.Id != id) return Fail("errNoJob");
             p.Current = null;
-            p.Funds += j.Reward + p.Bonus;
+            // Deliveries to another map earn a tenth of the reward on top.
+            int bonus = j.To.Map != j.From.Map ? j.Reward / 10 : 0;
+            p.Funds += j.Reward + bonus;
             p.Jobs++;
             int[] v = p.GetVehicle(p.Vehicle);
             if (v != null) v[1]++;
             Unlock(p);
-            Dictionary<string, object> r = Ok("reward", j.Reward, "bonus", p.Bonus, "funds", p.Funds);
+            Dictionary<string, object> r = Ok("reward", j.Reward, "bonus", bonus, "funds", p.Funds);
             if (ChallengeActive)
             {
                 int change = ChallengeChange(p, j);
