@@ -64,6 +64,5 @@ public abstract class UITweener : MonoBehaviour
         onFinished.Add(del);
     }
 
-    public void AddOnFinished(EventDelegate del) => onFinished.Add(del);
     public void RemoveOnFinished(EventDelegate del) => onFinished.Remove(del);
 }

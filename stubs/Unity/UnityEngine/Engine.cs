@@ -17,11 +17,9 @@ namespace UnityEngine
 
         public static float timeScale = 1f;
         public static float time => _time;
-        public static float unscaledTime => _unscaledTime;
         public static float deltaTime => _inFixed ? fixedDeltaTime : Runtime.FrameTime * timeScale;
         public static float unscaledDeltaTime => Runtime.FrameTime;
         public static float fixedDeltaTime => Runtime.FrameTime;
-        public static float smoothDeltaTime => deltaTime;
         public static int frameCount => _frameCount;
         public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
 
@@ -47,16 +45,11 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode k) => _held.Contains("key:" + k);
         public static bool GetKeyDown(KeyCode k) => _down.Contains("key:" + k);
-        public static bool GetKeyUp(KeyCode k) => _up.Contains("key:" + k);
-        public static bool GetButton(string b) => _held.Contains(b);
         public static bool GetButtonDown(string b) => _down.Contains(b);
         public static bool GetButtonUp(string b) => _up.Contains(b);
-        public static float GetAxis(string a) => _axes.TryGetValue(a, out float v) ? v : 0f;
-        public static float GetAxisRaw(string a) => GetAxis(a);
+        public static float GetAxisRaw(string a) => _axes.TryGetValue(a, out float v) ? v : 0f;
         public static string[] GetJoystickNames() => JoystickNames;
 
-        /// <summary>Stand-in: holds or lets go of a key from the next frame on.</summary>
-        public static void SetKey(KeyCode k, bool held) => SetButton("key:" + k, held);
         /// <summary>Stand-in: presses a key for exactly the next frame.</summary>
         public static void PressKey(KeyCode k) => _tap.Add("key:" + k);
         /// <summary>Stand-in: holds or lets go of a virtual button from the next frame on.</summary>
@@ -89,7 +82,6 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
         public static string identifier { get; set; } = "com.example.truckgame";
         public static bool isPlaying => true;
-        public static string persistentDataPath => AppContext.BaseDirectory;
         public static void Quit() { Runtime.QuitRequested = true; Runtime.SendToAll("OnApplicationQuit"); }
     }
 
@@ -104,7 +96,6 @@ namespace UnityEngine
         public static int systemMemorySize { get; set; } = 4096;
         public static string deviceModel { get; set; } = "StandIn Device";
         public static string operatingSystem { get; set; } = Environment.OSVersion.ToString();
-        public static string deviceUniqueIdentifier { get; set; } = "standin-device";
     }
 
     public static class QualitySettings
@@ -135,11 +126,9 @@ namespace UnityEngine
         /// <summary>Stand-in: every line logged since the last reset.</summary>
         public static readonly List<string> Lines = new List<string>();
         public static void Log(object message) { string s = message?.ToString() ?? "Null"; Lines.Add(s); Console.WriteLine(s); }
-        public static void LogWarning(object message) => Log("Warning: " + message);
         public static void LogError(object message) => Log("Error: " + message);
         public static void LogException(Exception e) => Log("Exception: " + e);
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
     }
 
     /// <summary>Keeps preferences in a JSON file; the host or a test names the file.</summary>
@@ -167,13 +156,9 @@ namespace UnityEngine
         public static bool HasKey(string key) => Data.ContainsKey(key);
         public static string GetString(string key, string def = "") => Data.TryGetValue(key, out string v) ? v : def;
         public static void SetString(string key, string value) => Data[key] = value;
-        public static int GetInt(string key, int def = 0) => Data.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : def;
-        public static void SetInt(string key, int value) => Data[key] = value.ToString();
         public static float GetFloat(string key, float def = 0) =>
             Data.TryGetValue(key, out string v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : def;
         public static void SetFloat(string key, float value) => Data[key] = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
-        public static void DeleteKey(string key) => Data.Remove(key);
-        public static void DeleteAll() => Data.Clear();
         public static void Save() => File.WriteAllText(_path, JsonSerializer.Serialize(Data));
     }
 }
@@ -181,11 +166,6 @@ namespace UnityEngine
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-
-    public struct Scene
-    {
-        public string name;
-    }
 
     public static class SceneManager
     {
@@ -201,6 +181,5 @@ namespace UnityEngine.SceneManagement
             Runtime.QueueSceneOp(sceneName, true, true);
             return new AsyncOperation();
         }
-        public static Scene GetActiveScene() => new Scene { name = Runtime.ActiveScene };
     }
 }

@@ -35,7 +35,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => o is Object ob ? this == ob : o == null && IsNull(this);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        public int GetInstanceID() => GetHashCode();
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         public static Object Instantiate(Object original) => Runtime.Clone(original, null, null);
@@ -50,7 +49,6 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object o) => Runtime.Destroy(o, false);
-        public static void Destroy(Object o, float t) => Runtime.Destroy(o, false);
         public static void DestroyObject(Object o) => Runtime.Destroy(o, false);
         public static void DestroyImmediate(Object o) => Runtime.Destroy(o, true);
         public static void DontDestroyOnLoad(Object o)
@@ -59,13 +57,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject._scene = Runtime.DontDestroyScene;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (GameObject go in Runtime.LiveObjects())
-                foreach (Component c in go._components)
-                    if (c is T t) return t;
-            return null;
-        }
     }
 
     public sealed class GameObject : Object
@@ -172,14 +163,7 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInParent<T>()
-        {
-            var list = new List<T>();
-            for (Transform t = _transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
-        public bool CompareTag(string t) => tag == t;
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, true);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, true);
@@ -187,11 +171,6 @@ namespace UnityEngine
         {
             foreach (Component c in _components.ToArray())
                 if (c is MonoBehaviour mb && !mb._destroyed) Runtime.Invoke(mb, methodName, value);
-        }
-        public void BroadcastMessage(string methodName, object value = null)
-        {
-            foreach (GameObject go in _transform.Walk().ToList())
-                if (go.activeInHierarchy) go.SendMessage(methodName, value);
         }
 
         /// <summary>Finds an active scene object by name, or by a path of names separated by '/'.</summary>
@@ -202,8 +181,6 @@ namespace UnityEngine
                     return go;
             return null;
         }
-        public static GameObject FindWithTag(string tag) => Runtime.LiveObjects().FirstOrDefault(g => g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Runtime.LiveObjects().Where(g => g.tag == tag).ToArray();
     }
 
     public class Component : Object
@@ -225,10 +202,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>();
-        public bool CompareTag(string t) => _gameObject.tag == t;
         public void SendMessage(string methodName, object value = null) => _gameObject.SendMessage(methodName, value);
-        public void BroadcastMessage(string methodName, object value = null) => _gameObject.BroadcastMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -250,14 +224,11 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Runtime.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine c) { if (c != null) c._stopped = true; }
         public void StopAllCoroutines() => Runtime.StopCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal float _seconds;
@@ -285,6 +256,5 @@ namespace UnityEngine
     {
         public bool isDone => true;
         public float progress => 1f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

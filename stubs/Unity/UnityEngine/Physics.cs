@@ -11,12 +11,6 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public bool isKinematic;
-        public bool useGravity = true;
-        public float drag, angularDrag;
-        public Vector3 centerOfMass;
-        public void AddForce(Vector3 f) { if (mass > 0) velocity += f / mass * Time.fixedDeltaTime; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
     }
 
     public class Collider : Component
@@ -66,13 +60,11 @@ namespace UnityEngine
     {
         public Rigidbody connectedBody;
         public bool autoConfigureConnectedAnchor = true;
-        public Vector3 anchor, connectedAnchor;
     }
 
     public class ConfigurableJoint : Joint
     {
         public ConfigurableJointMotion xMotion, yMotion, zMotion;
-        public ConfigurableJointMotion angularXMotion, angularYMotion, angularZMotion;
     }
 
     public static class Physics

@@ -28,7 +28,6 @@ namespace UnityEngine
             if (i < 0) { _keys.Add(prop); _values.Add(c); } else _values[i] = c;
         }
         public Color GetColor(string prop) { int i = _keys.IndexOf(prop); return i < 0 ? default : _values[i]; }
-        public bool HasProperty(string prop) => _keys.Contains(prop);
         public void CopyPropertiesFromMaterial(Material m)
         {
             shader = m.shader;
@@ -46,7 +45,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh mesh;
-        public Mesh sharedMesh { get => mesh; set => mesh = value; }
     }
 
     public class Renderer : Component
@@ -87,7 +85,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float farClipPlane = 1000f;
-        public float nearClipPlane = 0.3f;
         public float fieldOfView = 60f;
         /// <summary>Stand-in: how often Render was called.</summary>
         public int renderCount;
@@ -110,10 +107,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         public bool isPlaying { get; private set; }
         /// <summary>Stand-in: the last clip started with PlayOneShot.</summary>
         public AudioClip lastOneShot;
