@@ -222,8 +222,12 @@ public class WorldTests
         Assert.NotNull(Vehicle.State["pos"]);
         Assert.False(Local.ServerSaved);
         Assert.NotEqual(save, PlayerPrefs.GetString("save"));
+        save = PlayerPrefs.GetString("save");
+        Tap("UI/Menu/Camera/DriverCamera");
         Tap(Quit + "QuitApp");
         g.RunUntil(() => Runtime.QuitRequested);
+        Assert.Equal(3, Local.DriveCam);
+        Assert.NotEqual(save, PlayerPrefs.GetString("save"));
     }
 
     [Theory]
