@@ -86,7 +86,8 @@ public class OptionsSheet : MenuSheet
             }
 
             _local.Save(_data);
-
+            // Cleared here, not on entry: coming back from the advanced sheet keeps this visit's changes.
+            _changed = false;
         }
         
     }

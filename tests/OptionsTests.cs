@@ -158,6 +158,16 @@ public class OptionsTests
     public void NothingIsSavedWithoutAChange()
     {
         using var g = Started();
+        // A change survives a trip to the advanced sheet and is saved on Back; a later visit
+        // without a change does not save again.
+        File.Delete(g.Prefs);
+        Open(g, Welcome + "Options", Opt + "Music");
+        Slide(Opt + "Music", 0.8f);
+        Open(g, Opt + "Advanced", Adv + "Steering");
+        Open(g, Adv + "Back", Opt + "Music");
+        Assert.False(File.Exists(g.Prefs));
+        Open(g, Opt + "Back", Welcome + "Version");
+        Assert.True(File.Exists(g.Prefs));
         File.Delete(g.Prefs);
         Open(g, Welcome + "Options", Opt + "Music");
         Open(g, Opt + "Advanced", Adv + "Steering");
