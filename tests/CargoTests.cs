@@ -139,18 +139,18 @@ public class CargoTests
         Assert.False(Shown(Menu + "Trailer"));
         Assert.Equal("'Timber' to:", Text(Dest + "Description"));
         Assert.Equal("12000kg", Text(Dest + "Weight"));
-        Assert.Equal(new[] { "Empty", "Rio Timber", "24km", "$820" }, RowTexts(Row("Rio Timber")));
-        Assert.Equal(new[] { "Empty", "Steel Works", "30km", "$970" }, RowTexts(Row("Steel Works")));
+        Assert.Equal(new[] { "alfred_farms_logo", "Alfred Farms", "24km", "$820" }, RowTexts(Row("Alfred Farms")));
+        Assert.Equal(new[] { "easy_materials_logo", "Easy Materials", "30km", "$970" }, RowTexts(Row("Easy Materials")));
         g.Frames(2);
-        Assert.True(Row("Rio Timber").GetComponent<UIToggle>().value);
-        Row("Steel Works").SendMessage("OnClick");
-        Assert.False(Row("Rio Timber").GetComponent<UIToggle>().value);
-        Assert.Equal(Color.green, Row("Steel Works").GetComponent<UISprite>().color);
+        Assert.True(Row("Alfred Farms").GetComponent<UIToggle>().value);
+        Row("Easy Materials").SendMessage("OnClick");
+        Assert.False(Row("Alfred Farms").GetComponent<UIToggle>().value);
+        Assert.Equal(Color.green, Row("Easy Materials").GetComponent<UISprite>().color);
         Tap(Dest + "Take");
         g.RunUntil(() => Note == "Job received!\n'Timber'");
 
         // Attached: the load's weight (cargo coefficient 0.5) on the trailer, its wheels driven,
-        // its springs set for the load; the route runs five cells to Steel Works.
+        // its springs set for the load; the route runs five cells to Easy Materials.
         Assert.Same(trailer, Game.VIM.Cargo);
         Assert.Null(trailer.CargoCenter);
         Assert.Equal(12000f, trailer.GetComponent<Rigidbody>().mass);
@@ -234,7 +234,7 @@ public class CargoTests
         lt = (LightTruck)Game.VIM;
         lc = (LightCargo)lt.Cargo;
         tr = lc.Trailer;
-        Assert.Equal(new object[] { "Fuel", "6_7", "Harbor Logistics", 6 }, new object[] { lc.Job.Name, lc.Job.Destination, lc.Job.DestinationCompany, lt.allWheels.Length });
+        Assert.Equal(new object[] { "Fuel", "6_7", "Epic Logistics", 6 }, new object[] { lc.Job.Name, lc.Job.Destination, lc.Job.DestinationCompany, lt.allWheels.Length });
         Assert.Same(Truck.GetComponent<Rigidbody>(), tr.Joint.connectedBody);
         Assert.Equal(7300f, Truck.GetComponent<Rigidbody>().mass);
         Assert.Equal("30km", Text(Menu + "RouteDistance"));
@@ -324,7 +324,7 @@ public class CargoTests
     public void DeliveryOnlyAtTheDestination()
     {
         using var g = Start(3, "6_7 IWWest");
-        CargoBase trailer = TakeJob(g, "6_7", 0, "Steel Works");
+        CargoBase trailer = TakeJob(g, "6_7", 0, "Easy Materials");
         IWCargoCenter cc = Depot("6_7");
         Assert.False(cc.IsParkingEnabled());
         // Parked in a spot of the pickup depot, as if it had opened: the button offers delivery,

@@ -33,10 +33,10 @@ public class GpsTests
     public void Job25_Gps_OffersDepotsAndFuel_ThenTheJob_TheRouteFollowsTheDrive()
     {
         using var g = CargoTests.Start(3, "8_7 IWWest");
-        // Without a job: the two nearest depots (Harbor Logistics behind, reached by turning in
+        // Without a job: the two nearest depots (Epic Logistics behind, reached by turning in
         // the fuel station's yard) and the fuel station.
         Tap(Menu + "GPS");
-        Assert.Equal(new[] { "Steel Works Empty", "Harbor Logistics Empty" }, Offered());
+        Assert.Equal(new[] { "Easy Materials easy_materials_logo", "Epic Logistics epic_logistics_logo" }, Offered());
         Tap(Gps + "Fuel");
         Assert.False(Shown(Gps + "Fuel"));
         Assert.Equal("6km", Distance);
@@ -60,7 +60,7 @@ public class GpsTests
         Assert.Equal(new[] { "9_7 18km World/9_7/ExitLeftArrow", "8_7 12km World/8_7/WestArrow", "7_7 6km World/7_7/WestArrow", "6_7  World/6_7/EnterTurnLeft" }, seen);
 
         // With a job the GPS offers its destination instead of depots.
-        CargoTests.TakeJob(g, "6_7", 1, "Steel Works");
+        CargoTests.TakeJob(g, "6_7", 1, "Easy Materials");
         Assert.Equal("30km", Distance);
         Assert.Equal(new[] { "World/6_7/ExitTurnRight" }, Arrows());
         Tap(Menu + "GPS");
@@ -92,12 +92,12 @@ public class GpsTests
     [Fact]
     public void LightTruck_IsOfferedOnlyTheDepotsItServes()
     {
-        // Harbor Logistics, a regular-truck depot, is two cells ahead; the light truck turns in
-        // its yard for Steel Works.
+        // Epic Logistics, a regular-truck depot, is two cells ahead; the light truck turns in
+        // its yard for Easy Materials.
         using var g = CargoTests.Start(1, "8_7 IWEast");
         Assert.Equal("42km", Distance);
         Tap(Menu + "GPS");
-        Assert.Equal(new[] { "Steel Works Empty" }, Offered());
+        Assert.Equal(new[] { "Easy Materials easy_materials_logo" }, Offered());
         Tap(Gps + "Depot0");
         Assert.Equal(new[] { "World/8_7/WestArrow" }, Arrows());
     }
@@ -107,7 +107,7 @@ public class GpsTests
     {
         using var g = CargoTests.Start(3, "-165_0 IWWest", t => Data.GetVehicle(3).WorldMap = "SouthAmerica.json");
         Tap(Menu + "GPS");
-        Assert.Equal(new[] { "Rio Timber Empty" }, Offered());
+        Assert.Equal(new[] { "Alfred Farms alfred_farms_logo" }, Offered());
         Tap(Gps + "Fuel");
         g.RunUntil(() => Text("UI/Notification/Label") == "Unable to find path to fuel station!");
         Assert.Equal("6km", Distance);

@@ -78,7 +78,7 @@ public class ServicesTests
     public void Job27_FreeGateOpens_FerryTicketPaid_MapChangedToTheDeliveryPort()
     {
         using var g = Start("6_7 IWWest");
-        Job job = CargoTests.TakeJob(g, "6_7", 0, "Rio Timber").Job;
+        Job job = CargoTests.TakeJob(g, "6_7", 0, "Alfred Farms").Job;
         CargoBase trailer = Game.VIM.Cargo;
         Assert.Equal(new[] { "4_7", "-166_0 IWWest", "-164_0", "SouthAmerica.json" }, job.TargetDestination);
         Assert.Equal(2, job.Progress);
