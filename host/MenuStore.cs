@@ -27,10 +27,9 @@ public static partial class Scenes
         shop.ReversePrevAnim = true;
         GameObject p = shop.Objs[0];
         Funds(shop);
-        shop.Grid = Add<UIGrid>(Add<UIScrollView>(p, "Scroll").gameObject, "Grid");
+        shop.Grid = Add<UIGrid>(Node("Scroll", p), "Grid");
         shop.CoC = shop.Grid.gameObject.AddComponent<UICenterOnChild>();
         GameObject item = Runtime.CreatePrefab("Product");
-        item.AddComponent<UISprite>();
         item.AddComponent<Tag>();
         item.AddComponent<UICenterOnClick>();
         Label(item, "Title");

@@ -192,6 +192,11 @@ public class GarageTests
         TapItem("Accessories", "Starter Chrome Pipe");
         Assert.True(Fitted("Starter Chrome Pipe"));
         Assert.False(Fitted("Starter Pipe"));
+        Open(g, P("Accessories") + "Back", "Garage");
+        Assert.True(Fitted("Starter Pipe"));
+        Assert.False(Fitted("Starter Chrome Pipe"));
+        Open(g, Garage + "Accessories", "Accessories");
+        TapItem("Accessories", "Starter Chrome Pipe");
         Assert.Equal("$1500", Text(P("Accessories") + "Price"));
         Tap(P("Accessories") + "Buy");
         g.WaitNote("You bought 'Starter Chrome Pipe'");

@@ -104,6 +104,19 @@ public class MenuStartTests
     }
 
     [Fact]
+    public void ProfileTheServerNoLongerAccepts_IsRegisteredAgain()
+    {
+        using var g = new TestGame();
+        g.WaitNote("Connected to server!");
+        int id = Local.ActiveProfile.ID;
+        g.Profile.UniqueId = "uniqueid-of-another-device";
+        g.Restart();
+        g.WaitNote("Connected to server!");
+        Assert.Equal(new[] { "Profile authentication failed, damaged local save!", "Saved", "Connected to server!" }, g.Notes);
+        Assert.NotEqual(id, Local.ActiveProfile.ID);
+    }
+
+    [Fact]
     public void OtherSaveKey_LoadsTheServerSave()
     {
         using var g = new TestGame();

@@ -69,6 +69,10 @@ public class StoreTests
         Assert.Equal("Get 333 for free!", Text(Fuel + "Ad/Label"));
         Tap(Fuel + "Ad");
         Assert.True(Advertisement.isShowing);
+        // The request goes when the ad has finished (its frame), so no reply lands in that frame.
+        g.Frames(1);
+        Assert.False(Advertisement.isShowing);
+        Assert.Equal(0f, Data.GetVehicle(3).Fuel);
         g.WaitNote("Fuel added!");
         Assert.Equal("83%", Text(Welcome + "Fuel/Level"));
         Assert.Equal("$5000", Text(Funds));
@@ -101,6 +105,11 @@ public class StoreTests
         Assert.Equal(5000, g.Profile.Funds);
         Tap(Welcome + "AddFunds");
         Tap(Add + "Ad");
+        Assert.True(Advertisement.isShowing);
+        Assert.Equal(5000, g.Profile.Funds);
+        g.Frames(1);
+        Assert.False(Advertisement.isShowing);
+        Assert.Equal(5000, Local.Funds);
         g.WaitNote("500 added!");
         Assert.Equal("$5500", Text(Funds));
         Assert.Equal(5500, g.Profile.Funds);
@@ -296,6 +305,8 @@ public class StoreTests
         Drive(800);
         BackToMenu(g);
         Assert.Equal(2, Local.ActiveProfile.Stats.Count);
+        g.RunUntil(() => Local.ActiveProfile.Stats.Count == 1);
+        Assert.Equal(800, Local.ActiveProfile.GetNextStats().Distance);
         g.RunUntil(() => Local.ActiveProfile.Stats.Count == 0);
         Assert.Equal(2000, g.Profile.GetVehicle(3)[2]);
         Assert.Equal(2, g.Profile.StatSerial);
