@@ -11,8 +11,6 @@ public class CargoTests
 {
     const string Menu = "UI/Menu/", Dest = "UI/JobDestination/", Reward = "UI/Reward/", Quit = "UI/QuitConfirm/";
 
-    static CTSGameManager Game => GameManager.Instance() as CTSGameManager;
-    static GameObject Truck => Game ? Game.LocalVehicle : null;
     static string Note => Text("UI/Notification/Label");
     static IWCargoCenter Depot(string cell) => IWManager.Instance.Cells[cell].cell.GetComponentInChildren<IWCargoCenter>();
     static CargoBase[] Waiting(string cell) => Depot(cell).GetComponentsInChildren<CargoBase>().Where(c => c.CargoCenter).ToArray();
@@ -20,26 +18,14 @@ public class CargoTests
 
     /// <summary>The menu connected to the server, the player owning the vehicle, then the world
     /// entered at spawn as the loading sheet does it; setup runs before.</summary>
-    internal static TestGame Start(int vehicle, string spawn, Action<TestGame> setup = null)
+    internal static TestGame Start(int vehicle, string spawn, Action<TestGame> setup = null) => StartWorld(g =>
     {
-        var g = new TestGame();
-        g.WaitNote("Connected to server!");
         Local.InputMode = InputMode.eButtons;
         Local.VehicleID = vehicle;
         if (g.Profile.GetVehicle(vehicle) == null) g.Profile.Vehicles.Add(new[] { vehicle, 0, 0 });
         Data.GetVehicle(vehicle).SpawnCell = spawn;
         setup?.Invoke(g);
-        Enter(g);
-        return g;
-    }
-
-    static void Enter(TestGame g)
-    {
-        CTSGlobals.NextLevelName = "IW_World";
-        Runtime.LoadScene("Levelloader");
-        g.RunUntil(() => Truck != null && IWPlayer.Instance != null);
-        g.Frames(2);
-    }
+    });
 
     /// <summary>The server's offers at the depot of cell, one per spawn: (light, trailer type), or
     /// null for a free spot.</summary>
@@ -230,7 +216,7 @@ public class CargoTests
         g.RunUntil(() => Runtime.ActiveScene == "menu");
         g.Restart();
         g.WaitNote("Connected to server!");
-        Enter(g);
+        g.EnterWorld();
         lt = (LightTruck)Game.VIM;
         lc = (LightCargo)lt.Cargo;
         tr = lc.Trailer;

@@ -12,28 +12,18 @@ public class ClimateTrafficTests
 {
     const string Sky = "Main Camera/Sky Camera", StreetLamp = "World/7_7/StreetLight(Clone)/Lamp";
 
-    static CTSGameManager Game => GameManager.Instance() as CTSGameManager;
-    static GameObject Truck => Game ? Game.LocalVehicle : null;
     static IWClimate Climate => IWClimate.Instance;
-    static IWManager World => IWManager.Instance;
     static GameObject[] Cars => Runtime.SceneObjects().Where(o => o.GetComponent<SimpleTraffic>() != null).ToArray();
     static bool TruckRain => Shown(Truck.name + "/Rain/Outside");
     static float X => Truck.transform.position.x - World.Cells["7_7"].cell.transform.position.x;
 
     /// <summary>The world entered from the menu as the loading sheet does it; setup runs in the menu.</summary>
-    static TestGame Start(Action setup)
+    static TestGame Start(Action setup) => StartWorld(g =>
     {
-        var g = new TestGame();
-        g.WaitNote("Connected to server!");
         Local.InputMode = InputMode.eButtons;
         Local.Traffic = false;
         setup();
-        CTSGlobals.NextLevelName = "IW_World";
-        Runtime.LoadScene("Levelloader");
-        g.RunUntil(() => Truck != null && IWPlayer.Instance != null);
-        g.Frames(2);
-        return g;
-    }
+    });
 
     static void Pedal(string name, bool down) => HostGame.Command((down ? "press" : "release") + " UI/Buttons/" + name);
 

@@ -10,8 +10,6 @@ public class DrivingTests
 {
     const string Menu = "UI/Menu/", Tilt = "UI/Tilt/";
 
-    static CTSGameManager Game => GameManager.Instance() as CTSGameManager;
-    static GameObject Truck => Game ? Game.LocalVehicle : null;
     static VehicleInputManager VIM => Game.VIM;
     static Drivetrain Dt => VIM.Drivetrain;
     static VehicleProperties Vehicle => Data.GetVehicle(3);
@@ -20,17 +18,7 @@ public class DrivingTests
 
     /// <summary>The menu connected to the server, then the world entered as the loading sheet does
     /// it, with the player's settings made in setup.</summary>
-    static TestGame Start(Action setup = null)
-    {
-        var g = new TestGame();
-        g.WaitNote("Connected to server!");
-        setup?.Invoke();
-        CTSGlobals.NextLevelName = "IW_World";
-        Runtime.LoadScene("Levelloader");
-        g.RunUntil(() => Truck != null && IWPlayer.Instance != null);
-        g.Frames(2);
-        return g;
-    }
+    static TestGame Start(Action setup = null) => StartWorld(g => setup?.Invoke());
 
     static void Brake(TestGame g, string press = "press " + Tilt + "Brake", string release = "release " + Tilt + "Brake")
     {

@@ -11,7 +11,6 @@ public class GpsTests
 {
     const string Menu = "UI/Menu/", Gps = "UI/GPSDialog/";
 
-    static IWManager World => IWManager.Instance;
     static string Cell => IWPlayer.Instance.Cell.GetKey();
     static Vector3 Truck => IWPlayer.Instance.transform.position;
     static string Distance => Shown(Menu + "RouteDistance") ? Text(Menu + "RouteDistance") : null;

@@ -12,7 +12,6 @@ public class ServicesTests
 {
     const string Menu = "UI/Menu/", Fuel = "UI/BuyFuel/", Toll = "UI/TollDialog/", Help = "UI/HelpDialog/", Msg = "UI/Messages/Message/";
 
-    static CTSGameManager Game => GameManager.Instance() as CTSGameManager;
     static Transform Truck => Game.LocalVehicle.transform;
     static VehicleProperties Vehicle => Data.GetVehicle(3);
     static string Note => Text("UI/Notification/Label");

@@ -31,6 +31,9 @@ public sealed class TestGame : IDisposable
     }
 
     public static LocalPlayer Local => LocalPlayer.Instance();
+    public static CTSGameManager Game => GameManager.Instance() as CTSGameManager;
+    public static GameObject Truck => Game ? Game.LocalVehicle : null;
+    public static IWManager World => IWManager.Instance;
     public static GameDataProperties Data => GameObject.Find("_GameData_").GetComponent<GameDataProperties>();
     public GameServer.Profile Profile => Server.FindProfile(Local.ActiveProfile.ID);
 
@@ -47,6 +50,25 @@ public sealed class TestGame : IDisposable
     }
 
     public void Frames(int n) => RunUntil(() => n-- == 0);
+
+    /// <summary>The menu connected to the server, then the world entered as the loading sheet does
+    /// it; setup runs in the menu, before the world starts.</summary>
+    public static TestGame StartWorld(Action<TestGame> setup = null)
+    {
+        var g = new TestGame();
+        g.WaitNote("Connected to server!");
+        setup?.Invoke(g);
+        g.EnterWorld();
+        return g;
+    }
+
+    public void EnterWorld()
+    {
+        CTSGlobals.NextLevelName = "IW_World";
+        Runtime.LoadScene("Levelloader");
+        RunUntil(() => Truck != null && IWPlayer.Instance != null);
+        Frames(2);
+    }
     public void WaitNote(string text) => RunUntil(() => Notes.Contains(text));
 
     void Note()

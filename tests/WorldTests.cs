@@ -11,31 +11,13 @@ public class WorldTests
 {
     const string Menu = "UI/Menu/", Quit = "UI/QuitConfirm/";
 
-    static CTSGameManager Game => GameManager.Instance() as CTSGameManager;
-    static GameObject Truck => Game ? Game.LocalVehicle : null;
-    static IWManager World => IWManager.Instance;
     static VehicleProperties Vehicle => Data.GetVehicle(3);
     static string Loaded => string.Join(" ", World.Cells.Where(c => c.Value.cell != null).Select(c => c.Key).OrderBy(k => k));
     static string At(IWCell c, IWDirection side) => c.GetKey() + " " + side;
 
     /// <summary>The menu connected to the server, then the world entered as the loading sheet does
     /// it; setup runs in the menu, before the world starts.</summary>
-    static TestGame Start(Action setup = null)
-    {
-        var g = new TestGame();
-        g.WaitNote("Connected to server!");
-        setup?.Invoke();
-        Enter(g);
-        return g;
-    }
-
-    static void Enter(TestGame g)
-    {
-        CTSGlobals.NextLevelName = "IW_World";
-        Runtime.LoadScene("Levelloader");
-        g.RunUntil(() => Truck != null && IWPlayer.Instance != null);
-        g.Frames(2);
-    }
+    static TestGame Start(Action setup = null) => StartWorld(g => setup?.Invoke());
 
     static void Drive(TestGame g, Func<bool> until)
     {
@@ -205,7 +187,7 @@ public class WorldTests
         Assert.False(Local.ServerSaved);
 
         g.WaitNote("Connected to server!");
-        Enter(g);
+        g.EnterWorld();
         Assert.Equal(pos.x, Truck.transform.position.x, 1);
         Assert.Equal(fuel, Game.VIM.GetFuelLevel(), 2);
     }
@@ -267,7 +249,7 @@ public class WorldTests
         g.RunUntil(() => Runtime.ActiveScene == "menu");
         Vehicle.WorldMap = Vehicle.SpawnCell = null;
         Vehicle.State = null;
-        Enter(g);
+        g.EnterWorld();
         Assert.Equal(World.SavePath, "Assets/Maps/" + World.MapName);
         Assert.Equal("9_7 IWEast", Vehicle.SpawnCell);
     }
@@ -305,7 +287,7 @@ public class WorldTests
 
         g.Restart();
         g.WaitNote("Connected to server!");
-        Enter(g);
+        g.EnterWorld();
         Assert.Equal("9_7", IWPlayer.Instance.Cell.GetKey());
         Assert.Equal(pos.x - 100f, Truck.transform.position.x, 1);
         Assert.Equal(fuel, Game.VIM.GetFuelLevel(), 1);
