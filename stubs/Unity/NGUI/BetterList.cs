@@ -51,7 +51,4 @@ public class BetterList<T> : IEnumerable<T>
         Array.Clear(buffer, 0, size);
         size = 0;
     }
-
-    public bool Contains(T item) => Array.IndexOf(buffer, item, 0, size) >= 0;
-    public T[] ToArray() => buffer[..size];
 }

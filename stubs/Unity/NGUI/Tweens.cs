@@ -21,15 +21,12 @@ public class TweenColor : UITweener
 {
     public Color from = Color.white;
     public Color to = Color.white;
-    Color mValue = Color.white;
 
-    public Color value
+    protected override void OnUpdate(float factor, bool isFinished)
     {
-        get { UIWidget w = GetComponent<UIWidget>(); return w ? w.color : mValue; }
-        set { mValue = value; UIWidget w = GetComponent<UIWidget>(); if (w) w.color = value; }
+        UIWidget w = GetComponent<UIWidget>();
+        if (w) w.color = Color.Lerp(from, to, factor);
     }
-
-    protected override void OnUpdate(float factor, bool isFinished) { value = Color.Lerp(from, to, factor); }
 }
 
 public class TweenScale : UITweener
@@ -37,9 +34,7 @@ public class TweenScale : UITweener
     public Vector3 from = Vector3.one;
     public Vector3 to = Vector3.one;
 
-    public Vector3 value { get => transform.localScale; set => transform.localScale = value; }
-
-    protected override void OnUpdate(float factor, bool isFinished) { value = Vector3.Lerp(from, to, factor); }
+    protected override void OnUpdate(float factor, bool isFinished) { transform.localScale = Vector3.Lerp(from, to, factor); }
 }
 
 public class TweenRotation : UITweener
@@ -47,9 +42,7 @@ public class TweenRotation : UITweener
     public Vector3 from;
     public Vector3 to;
 
-    public Quaternion value { get => transform.localRotation; set => transform.localRotation = value; }
-
-    protected override void OnUpdate(float factor, bool isFinished) { value = Quaternion.Euler(Vector3.Lerp(from, to, factor)); }
+    protected override void OnUpdate(float factor, bool isFinished) { transform.localRotation = Quaternion.Euler(Vector3.Lerp(from, to, factor)); }
 }
 
 public class TweenVolume : UITweener
@@ -59,11 +52,9 @@ public class TweenVolume : UITweener
 
     public AudioSource audioSource => GetComponent<AudioSource>();
 
-    public float value
+    protected override void OnUpdate(float factor, bool isFinished)
     {
-        get { AudioSource s = audioSource; return s ? s.volume : 0f; }
-        set { AudioSource s = audioSource; if (s) s.volume = value; }
+        AudioSource s = audioSource;
+        if (s) s.volume = Mathf.Lerp(from, to, factor);
     }
-
-    protected override void OnUpdate(float factor, bool isFinished) { value = Mathf.Lerp(from, to, factor); }
 }

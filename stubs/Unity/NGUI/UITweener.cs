@@ -4,8 +4,6 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-    public static UITweener current;
-
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     public float duration = 1f;
     public float delay;
@@ -47,9 +45,7 @@ public abstract class UITweener : MonoBehaviour
         Sample(mFactor, done);
         if (!done) return;
         enabled = false;
-        current = this;
         EventDelegate.Execute(onFinished);
-        current = null;
     }
 
     public void Sample(float factor, bool isFinished) => OnUpdate(Mathf.Clamp01(factor), isFinished);
