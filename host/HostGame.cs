@@ -45,6 +45,8 @@ public static class HostGame
             case "button": Input.SetButton(a[1], a[2] == "down"); return "";
             case "tilt": Input.acceleration = new Vector3(F(a[1]), 0f, -1f); return "";
             case "pad": Input.JoystickNames = new[] { a[1] }; return "";
+            case "frametime": Runtime.FrameTime = F(a[1]); return "";
+            case "pause": Runtime.SendToAll("OnApplicationPause", a[1] == "true"); return "";
             case "show": return Show();
             default: return "unknown command: " + a[0] + "\n";
         }
@@ -52,7 +54,14 @@ public static class HostGame
 
     static float F(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 
-    static GameObject Find(string path) => Runtime.FindByPath(path) ?? throw new ArgumentException("no active object " + path);
+    /// <summary>The shown object at path; PATH#N is the N-th shown object with that path, in scene order.</summary>
+    static GameObject Find(string path)
+    {
+        int hash = path.LastIndexOf('#'), n = 1;
+        if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n)) path = path.Substring(0, hash); else n = 1;
+        return Runtime.SceneObjects().Where(g => Runtime.PathOf(g) == path).Skip(n - 1).FirstOrDefault()
+            ?? throw new ArgumentException("no active object " + path + (n > 1 ? " #" + n : ""));
+    }
 
     /// <summary>Taps what the player sees at path, as NGUI's camera does: press, release, click; or
     /// sends the given message to it.</summary>
@@ -65,10 +74,11 @@ public static class HostGame
         go.SendMessage("OnClick");
     }
 
-    /// <summary>The screen: the text of every active label, with its object path.</summary>
+    /// <summary>The screen: the loaded scenes and the quality level, then the text of every active
+    /// label, with its object path.</summary>
     public static string Show()
     {
-        var sb = new StringBuilder();
+        var sb = new StringBuilder("scenes: " + string.Join(", ", Runtime.LoadedScenes) + "; quality level: " + QualitySettings.GetQualityLevel() + "\n");
         foreach (GameObject go in Runtime.SceneObjects())
         {
             UILabel l = go.GetComponent<UILabel>();

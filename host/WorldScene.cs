@@ -6,6 +6,9 @@ using UnityEngine;
 public static partial class Scenes
 {
     public const string TrafficScene = "IW_Traffic";
+    /// <summary>The inspector's test vehicle, driven when the world is started without the menu
+    /// (the host's --vehicle).</summary>
+    public static int TestVehicle = 3;
 
     static partial void RegisterWorld()
     {
@@ -55,8 +58,7 @@ public static partial class Scenes
         gm.GameDataPrefab = Catalogue.GameDataPrefab;
         gm.TrafficLevel = TrafficScene;
         gm.LightCargoPrefab = Catalogue.LightCargoPrefab;
-        // The inspector's test vehicle, driven when the world is started without the menu.
-        gm.LocalTestVehicle = 3;
+        gm.LocalTestVehicle = TestVehicle;
         ButtonPlayerInput bi = Add<ButtonPlayerInput>(ui, "Buttons");
         bi.SteerLeftObject = Node("Left", bi.gameObject);
         bi.SteerRightObject = Node("Right", bi.gameObject);
