@@ -65,6 +65,13 @@ public static partial class Scenes
         Button(p, "Exit", w.OnExitGame);
         w.StartEngine = new AudioClip { name = "StartEngine" };
 
+        // No sheet type of the game edits profiles: a plain sheet with its way back.
+        MenuSheet profile = w.ProfileSheet = Sheet<MenuSheet>(m, "Profile");
+        profile.PrevSheet = w;
+        profile.PrevAnim = w.ProfileAnim = CameraPath(m, "ToProfile", 1f);
+        profile.ReversePrevAnim = true;
+        Button(profile.Objs[0], "Back", profile.OnPrevButton);
+
         GarageSheet g = m.Game.GarageSheet = m.Garage = w.Garage = Sheet<GarageSheet>(m, "Garage");
         g.PrevSheet = w;
         g.PrevAnim = w.GarageAnim = CameraPath(m, "ToGarage", 1f);
