@@ -36,7 +36,7 @@ public static partial class Catalogue
                 e.TorqueCurve = new[] { 0.7f, 1f, 0.9f, 0.7f }.Select((f, i) => new TorqueCurveData { torque = (int)(f * hp * 4), rpm = 1000 + 500 * i }).ToArray();
                 e.Gears = new[] { -5f, 0f }.Concat(Enumerable.Range(0, (v.light ? 5 : 8) + k).Select(g => 6f / (1 + 0.45f * g))).ToArray();
                 e.FinalDrive = 3.2f + 0.2f * k;
-                e.ShiftTime = 0.6f - 0.15f * k;
+                e.ShiftTime = (float)(0.6m - 0.15m * k);
                 e.FuelConsumption = (v.light ? 12 : 30) + 4 * k;
                 e.Tank = (v.light ? 80 : 400) + 50 * k;
             });
