@@ -86,7 +86,9 @@ public class PowertrainSheet : CTSMenuSheet
             Tag tag = o.GetComponent<Tag>();
             tag.ObjectValue = value;
 
-            if (_vehicle.GetEngine().ID == value.ID)
+            // If no engine matches ActiveEngine, _initialCenterOn keeps the transform from an
+            // earlier fill, which has been destroyed by now.
+            if (_vehicle.ActiveEngine == value.ID)
             {
                 _initialCenterOn = o.transform;
             }

@@ -109,7 +109,7 @@ public class VehicleProperties : MonoBehaviour
         return Pick(Paints, Array.Find(Paints, p => p.ID == id));
     }
 
-    // An id the vehicle does not have (0 included) gives its first item.
+    // An id the vehicle does not have gives its first item.
     private static T Pick<T>(T[] all, T found) where T : class
     {
         return found ?? (all.Length > 0 ? all[0] : null);

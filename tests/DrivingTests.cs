@@ -30,7 +30,7 @@ public class DrivingTests
     [Fact]
     public void Job20_TiltAndPedals_DriveTheTruck_SpeedFuelExhaustDistance_EngineAndHorn()
     {
-        using var g = Start(() => Vehicle.SetAccessory(AccessoryType.Exhaust, 8));
+        using var g = Start();
         Assert.True(Shown(Tilt + "Accel"));
         Assert.False(Shown("UI/Buttons") || Shown("UI/Sliders"));
         Assert.Equal("1", Text(Tilt + "Gear"));

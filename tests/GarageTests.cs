@@ -88,7 +88,8 @@ public class GarageTests
         Assert.Equal(Starter.GetWheel(5).RearMesh, Part("WheelRR").GetComponent<MeshFilter>().mesh);
         Assert.Equal(Starter.GetWheel(5).SecondMaterial, Part("WheelFL").GetComponent<Renderer>().sharedMaterials[1]);
         Assert.True(Fitted("Starter Chrome Pipe"));
-        Assert.False(Fitted("Starter Pipe") || Fitted("Starter Roof Lamps") || Fitted("Starter Light Bar"));
+        Assert.True(Fitted("Starter Roof Lamps"));
+        Assert.False(Fitted("Starter Pipe") || Fitted("Starter Light Bar"));
         Assert.Equal(new[] { "Starter", "185HP", "720Nm", "9 gears", "1 job", "2 km" },
             new[] { "Name", "Power", "Torque", "Gears", "Jobs", "Mileage" }.Select(l => Text(Garage + "LCD/" + l)));
         foreach (string sheet in new[] { "Vehicles", "Powertrain", "Wheels", "Paints", "Accessories" })
@@ -107,7 +108,7 @@ public class GarageTests
         Assert.Equal(new[] { "Starter 260hp", "Starter 120hp", "Starter 180hp" }, Names("Powertrain"));
         Assert.Equal("Starter 120hp", Name(CentredItem("Powertrain")));
         Assert.Equal("Owned", Text(s + "Buy/Label"));
-        Assert.Equal(1, Starter.ActiveEngine);
+        Assert.Equal(0, Starter.ActiveEngine);
         Assert.Equal(new[] { "Starter 120hp", "122HP", "480Nm", "Shift time 0.6s", "30 L/100km", "Tank 400L" },
             new[] { "Name", "Power", "Torque", "ShiftTime", "Consumption", "Tank" }.Select(l => Text(s + "LCD/" + l)));
         TapItem("Powertrain", "Starter 180hp");
@@ -133,7 +134,7 @@ public class GarageTests
         Tap(P("Powertrain") + "Buy");
         g.WaitNote("Not enough funds!");
         Assert.False(Local.IsItem(2));
-        Assert.Equal(1, Starter.ActiveEngine);
+        Assert.Equal(0, Starter.ActiveEngine);
         Assert.Equal("$5000", Text(P("Powertrain") + "Funds"));
     }
 
@@ -184,10 +185,9 @@ public class GarageTests
         using var g = Player();
         OpenShop(g, "Accessories");
         Assert.Equal(new[] { "Starter Pipe", "Starter Chrome Pipe" }, Names("Accessories"));
-        Assert.Null(CentredItem("Accessories"));
-        TapItem("Accessories", "Starter Pipe");
+        Assert.Equal("Starter Pipe", Name(CentredItem("Accessories")));
         Assert.Equal("Owned", Text(P("Accessories") + "Buy/Label"));
-        Assert.Equal(8, Starter.GetAccessory(AccessoryType.Exhaust));
+        Assert.Equal(0, Starter.GetAccessory(AccessoryType.Exhaust));
         Assert.True(Fitted("Starter Pipe"));
         TapItem("Accessories", "Starter Chrome Pipe");
         Assert.True(Fitted("Starter Chrome Pipe"));
@@ -233,7 +233,7 @@ public class GarageTests
         Assert.Equal("Starter 260hp engine", Text(s + "Locked/Text"));
         Assert.True(Shown(s + "BuyIAP") && Shown(s + "Locked"));
         Assert.Equal("", Text(s + "Price"));
-        Assert.Equal(1, Starter.ActiveEngine);
+        Assert.Equal(0, Starter.ActiveEngine);
         Open(g, s + "Back", "Garage");
         Assert.Equal("122HP", Text(Garage + "LCD/Power"));
         Open(g, Garage + "Wheels", "Wheels");
@@ -241,7 +241,7 @@ public class GarageTests
         Assert.Equal("$3000 needed", Text(P("Wheels") + "Locked/Text"));
         Assert.False(BuyEnabled("Wheels"));
         Open(g, P("Wheels") + "Back", "Garage");
-        Assert.Equal(Starter.GetWheel(4).FrontMesh, WheelFL.mesh);
+        Assert.Equal(Starter.GetWheel(0).FrontMesh, WheelFL.mesh);
     }
 
     [Fact]
@@ -268,7 +268,7 @@ public class GarageTests
         TapItem("Accessories", "Starter Pipe");
         g.WaitNote("You bought 'Starter Chrome Pipe'");
         Assert.True(Local.IsItem(9));
-        Assert.Equal(8, Starter.GetAccessory(AccessoryType.Exhaust));
+        Assert.Equal(0, Starter.GetAccessory(AccessoryType.Exhaust));
         Assert.Equal("Owned", Text(P("Accessories") + "Buy/Label"));
         Assert.True(Fitted("Starter Pipe"));
         Assert.False(Fitted("Starter Chrome Pipe"));

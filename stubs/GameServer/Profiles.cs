@@ -18,7 +18,6 @@ namespace GameServer
             Profile p = new Profile { Id = _profiles.Count + 1, UniqueId = Hex(), SaveKey = Hex(), Device = device, Funds = c.startFunds };
             p.Name = _profiles.Exists(x => x.Name == DefaultName) ? DefaultName + " " + p.Id : DefaultName;
             p.FreeIap.AddRange(c.freeiap);
-            p.Items.AddRange(c.items.Where(i => i.price == 0 && i.unlock == 0).Select(i => i.id));
             Unlock(p);
             _profiles.Add(p);
             return p;
