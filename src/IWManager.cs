@@ -417,6 +417,12 @@ public class IWManager : MonoBehaviour
             IWDestination dest = FindDestination(cell, rd.type);
             if (dest == null)
             {
+                // Past the last step no cells are left: the path update hides the distance.
+                rd.pathidx = rd.path.Count;
+                if (OnPathUpdated != null)
+                {
+                    OnPathUpdated(rd);
+                }
                 ClearRoute();
             }
             else if (OnTargetReached != null)

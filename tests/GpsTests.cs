@@ -156,4 +156,17 @@ public class GpsTests
         Assert.Empty(Targets);
         Assert.True(World.Cells["11_7"].cell.GetComponentInChildren<IWCargoCenter>().IsParkingEnabled());
     }
+
+    /// <summary>A route to the ferry port, which has no depot, ends there and hides the distance.</summary>
+    [Fact]
+    public void RouteToTheFerryPort_EndsThere_HidesTheDistance()
+    {
+        using var g = CargoTests.Start(3, "6_7 IWWest");
+        CargoTests.TakeJob(g, "6_7", 0, "Alfred Farms");
+        Assert.Equal("12km", Distance);
+        CargoTests.DriveTo(g, "5_7", 0, 2, () => Cell == "5_7", 10f);
+        Assert.Equal("6km", Distance);
+        CargoTests.DriveTo(g, "4_7", 20, 2, () => Cell == "4_7", 10f);
+        Assert.Null(Distance);
+    }
 }
