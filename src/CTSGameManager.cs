@@ -1619,6 +1619,7 @@ public class CTSGameManager : CarGameManager
             string startCell;
             if (this.ParseSpawn(spawn, out startCell, out entry))
             {
+                this._activeCellEntry = entry;
                 this._iw.InitializeSpawn(startCell, entry);
                 this._spawnPoint = this._iw.SpawnPoint;
                 this.ResetVehiclePosition(this._spawnPoint);

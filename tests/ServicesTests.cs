@@ -211,4 +211,23 @@ public class ServicesTests
         g.RunUntil(() => Text(Menu + "Funds") == "4500" && Idle);
         AssertAt("4_7", 45, -2, 90);
     }
+
+    [Fact]
+    public void HelpAfterTheFerry_StartsFromTheLandingEntry()
+    {
+        // Into the ferry port by its east entry; the landing is entered by its west one (the ramp).
+        using var g = Start("4_7 IWEast");
+        Drive(g, "4_7", 20, 2, () => Shown(Menu + "Toll"), 10f);
+        Tap(Menu + "Toll");
+        g.RunUntil(() => Shown(Toll + "Ad") && Idle);
+        Tap(Toll + "Ad");
+        g.RunUntil(() => !Shown(Menu + "Toll"));
+        Drive(g, "4_7", -30, 2, () => Truck.position.x < CargoTests.At("4_7", -28, 0).x);
+        g.RunUntil(() => IWManager.Instance.MapName == "SouthAmerica.json" && Idle);
+        Tap(Menu + "Help");
+        g.RunUntil(() => Shown(Help + "Pay") && Idle);
+        Tap(Help + "Pay");
+        g.RunUntil(() => Text(Menu + "Funds") == "4500" && Idle);
+        AssertAt("-166_0", 45, -2, 90);
+    }
 }
