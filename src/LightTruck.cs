@@ -60,6 +60,7 @@ public class LightTruck : VehicleInputManager
             }
         } else {
             GetComponent<Rigidbody>().mass += cb.Job.Weight*_gm.Local.CargoCoef;
+            drivetrain.totalMass = GetComponent<Rigidbody>().mass;
         }
     }
 
@@ -76,6 +77,7 @@ public class LightTruck : VehicleInputManager
 	}
 
     public override CargoBase DetachCargo() {
+        GetComponent<Rigidbody>().mass = _mass;
         CargoBase cargo = base.DetachCargo();
         if( _myCargo==null ) {
             _myCargo = GetComponent<CargoBase>();
@@ -89,7 +91,6 @@ public class LightTruck : VehicleInputManager
         if( VisualCargo ) {
             VisualCargo.SetActive(false);
         }
-        GetComponent<Rigidbody>().mass = _mass;
         lc = cargo as LightCargo;
         if( lc.Trailer!=null ) {
             LTTrailer trailer = lc.Trailer;

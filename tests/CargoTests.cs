@@ -292,6 +292,21 @@ public class CargoTests
     }
 
     [Fact]
+    public void LightTruck_DrivesWithItsOwnMassAfterDitching_AndWithTheLoadOfTheNextJob()
+    {
+        using var g = Start(1, "6_7 IWEast", t =>
+        {
+            Offer(t, "6_7", (1, 0), null, null);
+            Data.GetVehicle(1).State = new Dictionary<string, object> { ["cargo"] = new Dictionary<string, object> { ["job"] = new object[] { 7L, 2L, "Fuel", 18000L, 1L, 0L, 1L }, ["dest"] = new[] { "6_7" } } };
+        });
+        Tap(Menu + "Exit");
+        Tap(Quit + "Ditch");
+        Assert.Equal(2800f, Game.VIM.Drivetrain.totalMass);
+        CargoBase cb = TakeJob(g, "6_7", 0);
+        Assert.Equal(2800f + cb.Job.Weight * 0.5f, Game.VIM.Drivetrain.totalMass);
+    }
+
+    [Fact]
     public void PickupFilter_LightTruckTakesLightCargoOfItsTrailerType_NoHeavyTrailer()
     {
         using var g = Start(1, "11_7 IWEast", t => Offer(t, "11_7", (0, 1), (1, 8), (1, 4)));
