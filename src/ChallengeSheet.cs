@@ -330,7 +330,9 @@ public class ChallengeSheet : CTSMenuSheet
 	{
 		if (_rewardCache.Count > 0)
 		{
-			return _rewardCache.Pop();
+			GameObject go = _rewardCache.Pop();
+			go.SetActive(true);
+			return go;
 		}
 		else
 		{
@@ -345,6 +347,7 @@ public class ChallengeSheet : CTSMenuSheet
 			// Detached labels stay alive in the pool and are not destroyed. GetRewardObject
 			// reparents them.
 			go.transform.parent = null;
+			go.SetActive(false);
 			_rewardCache.Add(go);
 		}
 

@@ -264,6 +264,19 @@ public class StoreTests
     }
 
     [Fact]
+    public void ChallengeEndsOnTheSheet_RewardLabelsLeaveWithIt()
+    {
+        using var g = Menu();
+        Open(g, Welcome + "Challenge");
+        Assert.Contains("Slider/Reward(Clone)/Money: $4000", HostGame.Show());
+        g.Server.ChallengeLength = 0;
+        Time.timeScale = 20f;
+        g.WaitNote("No active challenge - check back later!");
+        Open(g, Chal + "Back");
+        Assert.DoesNotContain("Reward(Clone)", HostGame.Show());
+    }
+
+    [Fact]
     public void EndedChallenge_NoneActive_RewardPaidWhenMessageClosed()
     {
         using var g = Menu();
