@@ -160,6 +160,16 @@ public class DrivingTests
     }
 
     [Fact]
+    public void Gamepad_Automatic_BrakeHeldAtStandstillBacksUp_ThrottleDrivesForwardAgain()
+    {
+        using var g = Start(() => HostGame.Command("pad Pad"));
+        Cmd("axis BrakeAxis 1");
+        g.RunUntil(() => Dt.velo < -1f, 300);
+        Cmd("axis BrakeAxis -1;axis ThrottleAxis 1");
+        g.RunUntil(() => Dt.velo > 1f, 300);
+    }
+
+    [Fact]
     public void GearRequests_AutomaticFirstOrReverseGuardedWhileMoving_ManualAndShifterStep()
     {
         // Automatic: up from first does nothing; down asks for reverse, refused while rolling on.

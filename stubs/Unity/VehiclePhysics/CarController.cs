@@ -9,6 +9,8 @@ public class CarController : MonoBehaviour
 
     protected Drivetrain drivetrain;
     Wheel[] _allWheels = new Wheel[0];
+    bool _autoReverse;
+    float _braked;
 
     /// <summary>Starts as the Axles' wheels; callers extend it with a trailer's.</summary>
     public Wheel[] allWheels { get => _allWheels; set => _allWheels = value; }
@@ -31,6 +33,16 @@ public class CarController : MonoBehaviour
         GetInput(out throttle, out brake, out steerInput, out handbrake, out clutch, out bool startEngine, out int targetGear);
         if (!drivetrain) return;
         float dt = Time.fixedDeltaTime;
+        if (drivetrain.automatic && drivetrain.autoReverse)
+        {
+            // Auto reverse: the brake held half a second at a standstill selects reverse, where the pedals
+            // swap; the throttle at a standstill selects first again.
+            _braked = drivetrain.velo == 0f && brake > 0f && throttle <= 0f && targetGear >= drivetrain.first ? _braked + dt : 0f;
+            if (_braked >= 0.5f) { targetGear = drivetrain.firstReverse; _autoReverse = true; }
+            else if (_autoReverse && drivetrain.velo == 0f && throttle > 0f) targetGear = drivetrain.first;
+            _autoReverse &= targetGear == drivetrain.firstReverse;
+            if (_autoReverse) (throttle, brake) = (brake, Mathf.Max(throttle, 0f));
+        }
         drivetrain.Step(throttle, Mathf.Max(brake, handbrake), clutch, startEngine, targetGear, dt);
         float velo = drivetrain.velo;
         transform.Rotate(0f, steerInput * steerDegreesPerMeter * velo * dt, 0f);
