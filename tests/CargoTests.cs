@@ -251,6 +251,22 @@ public class CargoTests
     }
 
     [Fact]
+    public void Job24_LightTruck_DrivenFromTheDirectWorldStart_StaysThePlayersVehicleInTheMenu()
+    {
+        using var g = new TestGame();
+        Scenes.TestVehicle = 1;
+        try { g.Restart("IW_World"); } finally { Scenes.TestVehicle = 3; }
+        g.RunUntil(() => Truck != null);
+        g.Frames(90);
+        Assert.IsType<LightTruck>(Game.VIM);
+        Tap(Menu + "Exit");
+        Tap(Quit + "Yes");
+        g.RunUntil(() => Runtime.ActiveScene == "menu");
+        g.WaitNote("Connected to server!");
+        Assert.Equal("Pickup", Text(Garage + "LCD/Name"));
+    }
+
+    [Fact]
     public void Job29_DitchCargo_FromTheQuitDialog()
     {
         // A saved game: the light truck in its destination's cell with a load and no trailer; the
