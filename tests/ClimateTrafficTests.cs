@@ -124,7 +124,7 @@ public class ClimateTrafficTests
         g.RunUntil(() => IWPlayer.Instance.Cell.GetKey() == "9_7");
         Stop(g);
         g.RunUntil(() => Cars.Length > 0);
-        Runtime.SendToAll("OnApplicationPause", true);
+        HostGame.Command("pause true");
         Assert.Empty(Cars);
     }
 
@@ -142,7 +142,7 @@ public class ClimateTrafficTests
             g.RunUntil(() => Cars.Length > 0);
             Assert.Equal("60 FPS", Text("UI/FPS"));
             Assert.Equal(1, QualitySettings.GetQualityLevel());
-            Runtime.FrameTime = 1f / 15f;
+            HostGame.Command("frametime 0.0666667");
             float t = Time.time;
             g.RunUntil(() => !Runtime.LoadedScenes.Contains(Scenes.TrafficScene));
             Assert.InRange(Time.time - t, 3.5f, 4.2f);

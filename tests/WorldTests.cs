@@ -198,7 +198,7 @@ public class WorldTests
         using var g = Start();
         Local.ServerSaved = true;
         string save = PlayerPrefs.GetString("save");
-        Runtime.SendToAll("OnApplicationPause", true);
+        HostGame.Command("pause true");
         Assert.True(Shown(Quit + "No"));
         Assert.Equal("8_7 IWWest", Vehicle.SpawnCell);
         Assert.NotNull(Vehicle.State["pos"]);
