@@ -57,7 +57,7 @@ public static class HostGame
     /// <summary>The shown object at path; PATH#N is the N-th shown object with that path, in scene order.</summary>
     static GameObject Find(string path)
     {
-        int hash = path.LastIndexOf('#'), n = 1;
+        int hash = path.LastIndexOf('#'), n;
         if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n)) path = path.Substring(0, hash); else n = 1;
         return Runtime.SceneObjects().Where(g => Runtime.PathOf(g) == path).Skip(n - 1).FirstOrDefault()
             ?? throw new ArgumentException("no active object " + path + (n > 1 ? " #" + n : ""));
