@@ -138,7 +138,7 @@ public class GameManager : MonoBehaviour
     public virtual void OnAutoLowQuality()
     {
         _local.GameQuality = Quality.eLow;
-        QualitySettings.SetQualityLevel((int)Quality.eLow, true);
+        QualitySettings.SetQualityLevel(0, true);
     }
 
     public GameObject GetLocalSpawnPoint()

@@ -147,7 +147,7 @@ public class ClimateTrafficTests
             g.RunUntil(() => !Runtime.LoadedScenes.Contains(Scenes.TrafficScene));
             Assert.InRange(Time.time - t, 3.5f, 4.2f);
             Assert.Equal("15 FPS", Text("UI/FPS"));
-            Assert.Equal((int)Quality.eLow, QualitySettings.GetQualityLevel());
+            Assert.Equal(0, QualitySettings.GetQualityLevel());
             Assert.Equal(1, World.AssetQuality);
             Assert.Null(TrafficSystem.Instance());
             Assert.Empty(Cars);
