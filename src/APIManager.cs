@@ -11,7 +11,7 @@ public class APIManager : MonoBehaviour {
   private float _time;
   public delegate void _ResponseCallback(APIResponse r);
   public string Offset = "OFFSET_PLACEHOLDER";
-  public string Server = "http://dux.example:10000";
+  public string Server = "https://dux.example:10000";
   private static int _reqcnt = 0;
 
   public void ResetDux() { _duxsession = 0; }
@@ -112,12 +112,13 @@ public class APIManager : MonoBehaviour {
 
     if (CTSGlobals.Beta) Debug.Log("APIManager: " + url + ", send size=" + url.Length);
 
-    WWW w = new WWW(url, postbytes, headers);
+    using WWW w = new WWW(url, postbytes, headers);
     yield return w;
     _time = 0f;
 
-    // check for errors
-    if (!string.IsNullOrEmpty(w.error)) {
+    // check for errors; an empty reply or one that is not a JSON object fails the same way
+    IDictionary reply = string.IsNullOrEmpty(w.error) ? Json.Deserialize(w.text) as IDictionary : null;
+    if (reply == null) {
       var error = new Dictionary<string, string>();
       error.Add("status", "fail");
       error.Add("error", "HTTP Error");
@@ -134,7 +135,7 @@ public class APIManager : MonoBehaviour {
     if (CTSGlobals.Beta) Debug.Log("APIManager: recv size=" + w.size + ", data=" + w.text);
 
     if (result != null && result.Length > 0) {
-      APIResponse resp = new APIResponse(Json.Deserialize(result) as IDictionary, context, callback);
+      APIResponse resp = new APIResponse(reply, context, callback);
       if ((_duxsession == 0) && (resp.Dict != null) && resp.Dict.Contains("dux")) {
         _duxsession = SSTools.GetDictLong("dux", resp.Dict);
       }

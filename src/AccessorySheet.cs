@@ -295,10 +295,13 @@ public class AccessorySheet : CTSMenuSheet
 		else if (r.Error == "errNoFunds")
 		{
 			_manager.Notification.Add("Not enough funds!", false);
+			UpdateBuySellInfo(_current);
 		}
 		else
 		{
 			_manager.Notification.Add("Transaction failed, please try again later!", false);
+			// The button turned off for the request is back for the centred item.
+			UpdateBuySellInfo(_current);
 		}
 	}
 

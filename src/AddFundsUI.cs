@@ -66,7 +66,7 @@ public class AddFundsUI : MonoBehaviour {
       AdsLbl.text = "Sorry, free funds not available!";
     }
     UIButton parent = AdsLbl.GetComponentInParent<UIButton>();
-    parent.isEnabled = ads;
+    parent.isEnabled = ads && (adValue > 0);
 
     // buy labels
     foreach (GameObject gob in BuyFundsBtn) {

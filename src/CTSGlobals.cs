@@ -23,7 +23,7 @@ public class CTSGlobals {
 	public static string NextLevelName = "Menu";
 	public static int WorldId = 5;
 	public static bool GooglePlay = true;
-	public static string API_URL = "http://api.example:12000/cts";
+	public static string API_URL = "https://api.example:12000/cts";
 
 	public static bool IsLowMemory() {
         return Force512MB || ( SystemInfo.systemMemorySize>0 && SystemInfo.systemMemorySize <= 512 );

@@ -197,8 +197,9 @@ public class ChallengeSheet : CTSMenuSheet
 					}
 
 					// Interpolates between the completed and upcoming reward. For example, 100 at
-					// 0.2 and 300 at 0.6 with the player at 0.4 gives $200.
-					int reward = Mathf.RoundToInt(Mathf.Lerp(cplreward, curval, (_mypos - poscpl) / (posnext - poscpl)));
+					// 0.2 and 300 at 0.6 with the player at 0.4 gives $200; a completed top reward
+					// at 1.0 has nothing above it and is given whole.
+					int reward = Mathf.RoundToInt(Mathf.Lerp(cplreward, curval, posnext > poscpl ? (_mypos - poscpl) / (posnext - poscpl) : 1.0f));
 					MyReward.text = "$" + reward.ToString();
 				}
 
@@ -216,15 +217,18 @@ public class ChallengeSheet : CTSMenuSheet
 						_remainingTimer = null;
 					}
 
-					_remainingTimer = vp_Timer.In(1.0f, OnRemainingTick, 1);
+					// A reply that comes after the sheet was left starts no timer.
+					if (_manager.ActiveSheet == this)
+						_remainingTimer = vp_Timer.In(1.0f, OnRemainingTick, 1);
 				}
 				else
 				{
 					TimeName.text = "-";
 				}
 
-				// Reload challenge after 60 seconds
-				_reloadTimer = vp_Timer.In(60.0f, LoadChallenge, 1);
+				// Reload challenge after 60 seconds, while the sheet is shown
+				if (_manager.ActiveSheet == this)
+					_reloadTimer = vp_Timer.In(60.0f, LoadChallenge, 1);
 			}
 			else // no challenge
 			{

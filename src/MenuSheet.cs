@@ -70,7 +70,8 @@ public class MenuSheet : MonoBehaviour
 
     public virtual void OnFadeOutStarted()
     {
-
+        // Input is ignored again as soon as the sheet starts to fade out.
+        _sheetVisible = false;
     }
 
     public virtual void OnNextButton()

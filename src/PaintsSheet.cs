@@ -236,8 +236,8 @@ public class PaintsSheet : CTSMenuSheet
 
     public void OnBuySellButton()
     {
-        // Disabled until the reply arrives; the callback re-enables it only via UpdateBuySellInfo
-        // when the bought paint is still centred.
+        // Disabled until the reply arrives; the callback re-enables it via UpdateBuySellInfo when
+        // the bought paint is still centred or the purchase failed.
         BuySellBtn.isEnabled = false;
 
         Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -278,6 +278,8 @@ public class PaintsSheet : CTSMenuSheet
 			{
 				_manager.Notification.Add("Transaction failed, please try again later!", false);
 			}
+			// The button turned off for the request is back for the centred item.
+			UpdateBuySellInfo(_current);
 		}
 	}
 

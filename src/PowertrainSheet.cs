@@ -86,9 +86,9 @@ public class PowertrainSheet : CTSMenuSheet
             Tag tag = o.GetComponent<Tag>();
             tag.ObjectValue = value;
 
-            // If no engine matches ActiveEngine, _initialCenterOn keeps the transform from an
-            // earlier fill, which has been destroyed by now.
-            if (_vehicle.ActiveEngine == value.ID)
+            // If no engine matches ActiveEngine, the first one is centred; a transform from an
+            // earlier fill has been destroyed by now and counts as null.
+            if (_initialCenterOn == null || _vehicle.ActiveEngine == value.ID)
             {
                 _initialCenterOn = o.transform;
             }
@@ -212,7 +212,7 @@ public class PowertrainSheet : CTSMenuSheet
 
     public void OnBuySellButton()
     {
-        // Stays disabled until a successful reply refreshes the centred engine's buy state.
+        // Stays disabled until the reply refreshes the centred engine's buy state.
         BuySellBtn.isEnabled = false;
 
         Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -256,6 +256,8 @@ public class PowertrainSheet : CTSMenuSheet
 			{
 				_manager.Notification.Add("Transaction failed, please try again later!", false);
 			}
+			// The button turned off for the request is back for the centred item.
+			UpdateBuySellInfo(_current);
 		}
 	}
 

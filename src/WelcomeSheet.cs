@@ -617,6 +617,11 @@ public class WelcomeSheet : CTSMenuSheet
 	public void OnBuyFuel()
 	{
 		VehicleProperties vp = _data.GetVehicle(_local.VehicleID);
+		// With no vehicle selected there is no tank to fill, as for the gauge.
+		if(vp == null)
+		{
+			return;
+		}
 		EngineProperties ep = vp.GetEngine(vp.ActiveEngine);
 
 		BuyFuel.Show

@@ -209,6 +209,8 @@ public class WheelsSheet : CTSMenuSheet {
       } else {
         _manager.Notification.Add("Transaction failed, please try again later!", false);
       }
+      // The button turned off for the request is back for the centred item.
+      UpdateBuySellInfo(_current);
     }
   }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -58,6 +59,11 @@ public class StoreTests
         Assert.Equal("$4550", Text(Funds));
         Assert.Equal(4550, g.Profile.Funds);
         g.RunUntil(() => !Shown("UIRoot/BuyFuel"));
+        // With no vehicle selected there is no tank to fill.
+        Local.VehicleID = -1;
+        Tap(Welcome + "Fuel");
+        g.Frames(1);
+        Assert.False(Shown("UIRoot/BuyFuel"));
     }
 
     [Fact]
@@ -261,6 +267,12 @@ public class StoreTests
             g.Frames(1);
             Assert.Equal(reward, Text(Chal + "Reward"));
         }
+        // A server that puts the top reward at 100 %: the player there gets it whole.
+        var top = new Dictionary<string, object> { ["objective"] = "jobs", ["pos"] = 1.0, ["value"] = 10L,
+            ["rewards"] = new List<object> { new object[] { 100L, 4000L, 0L, 0L, 10L }, new object[] { 50L, 1500L, 0L, 0L, 5L } } };
+        typeof(ChallengeSheet).GetMethod("OnChallenge", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(sheet, new object[] { new APIResponse(new Dictionary<string, object> { ["status"] = "ok", ["challenge"] = top }, null) });
+        Assert.Equal("$4000", Text(Chal + "Reward"));
     }
 
     [Fact]
