@@ -2317,8 +2317,7 @@ public class CTSGameManager : CarGameManager
             LTTrailer lt = lc.Trailer as LTTrailer;
             lt.Job = j;
             lt.PrefabIdx = tidx;
-            // cp is read here before the null check below.
-            if ((lt.Renderer != null) && (cp.TrailerMaterial != null))
+            if ((lt.Renderer != null) && (cp != null) && (cp.TrailerMaterial != null))
             {
                 Material[] sharedmts = lt.Renderer.sharedMaterials;
                 sharedmts[cp.TrailerMaterialSlot] = cp.TrailerMaterial;

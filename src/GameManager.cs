@@ -112,7 +112,7 @@ public class GameManager : MonoBehaviour
     protected virtual void Update()
     {
         // auto low quality check
-        if (!_autoLowQuality && _local.GameQuality == Quality.eLow)
+        if (!_autoLowQuality && _local.GameQuality != Quality.eLow)
         {
             // The low-frame-rate timer starts at the first frame below 20 FPS and resets on any
             // frame at or above it; 3 seconds in a row triggers the switch once. An FPS of 0 also

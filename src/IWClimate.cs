@@ -260,7 +260,8 @@ public class IWClimate : MonoBehaviour
 			Vector3 sunAngle = _current.SunAngle;	// save original sun angle
 
 			IWClimateData d = Interpolate(_current,_activeWeatherData, amt,_tempData);
-			Interpolate(_transitionData, d, amt*2f, _current);
+			// Blends away from the snapshot taken when the weather stopped, ending at the clear look.
+			Interpolate(_transitionData, d, 1f - amt*2f, _current);
 
 			_current.SunAngle = sunAngle;		// restore sun angle (avoid weather-based changes)
 		}
@@ -503,8 +504,9 @@ public class IWClimate : MonoBehaviour
 				}
 			}
 		}
-		// Current...
-		if (_issnow) {
+		// Current: the changed day materials are applied where they are in use
+		if (!_night) UpdateNightMaterials(false);
+		if (!_issnow) {
 		// update snow materials
 			SetSnowWeather(_issnow);
 		}
@@ -512,10 +514,11 @@ public class IWClimate : MonoBehaviour
 
 	public void Pause() {
 		if (_timeTimer != null) _timeTimer.Cancel();
+		_timeTimer = null;
 	}
 
 	/// <summary>
-	/// Restarts only when _timeTimer is null, which Pause never sets.
+	/// Restarts the clock that Pause stopped; does nothing while it runs.
 	/// </summary>
 	public void Resume() {
 		if (_timeTimer == null)

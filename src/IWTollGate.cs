@@ -109,12 +109,12 @@ public class IWTollGate : IWAsset
 	}
 
 	/// <summary>
-	/// Resets the counters and gate pose, since exits are missed while disabled; _npccounter is not
-	/// reset here.
+	/// Resets the counters and gate pose, since exits are missed while disabled.
 	/// </summary>
 	void OnDisable()
 	{
 		_counter = 0;
+		_npccounter = 0;
 
 		if (_tw)
 		{

@@ -69,8 +69,10 @@ public class TrafficSystem : MonoBehaviour {
 
         _nextRemove = Time.time + 0.5f;
 
-        // PlayerVehicle can be null until the local vehicle exists, and any running vehicle then
-        // makes this line throw.
+        // PlayerVehicle can be null until the local vehicle exists; nothing is measured then.
+        if (PlayerVehicle == null)
+            return;
+
         foreach (GameObject go in _running)
         {
             Vector3 path = PlayerVehicle.position - go.transform.position;
@@ -180,6 +182,7 @@ public class TrafficSystem : MonoBehaviour {
                 if (!IsSafeSpawn(tf))
                 {
                     _spawns.RemoveAt(idx);
+                    i--;
                     continue;
                 }
 

@@ -229,9 +229,9 @@ public class TrafficWaypoint : MonoBehaviour
             _checked.Add(aEntry.wp);
 
             // walk all paths
-            foreach (TrafficWaypoint cur in aEntry.wp.Destinations)
+            foreach (TrafficWaypoint cur in aEntry.wp.Destinations ?? new TrafficWaypoint[0])
             {
-                if (_checked.Contains(cur))
+                if (cur == null || _checked.Contains(cur))
                     continue;
                 _available.AddLast(new PathFinderData(aEntry, cur));
             }

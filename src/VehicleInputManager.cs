@@ -69,11 +69,10 @@ public class VehicleInputManager : CarController {
         // dont serialize or save this state if the vehicle state is offscreen (-1000)
         if (_transf.position.y < -100) return items;
 
-        // x and y keep two decimals but z is rounded to a whole number, so a restored z can be off
-        // by up to 0.5.
-        items.Add("pos", new float[] { (float)System.Math.Round(_transf.position.x, 2), (float)System.Math.Round(_transf.position.y, 2), (float)System.Math.Round(_transf.position.z) });
-        // z rotation is rounded to a whole degree, unlike x and y.
-        items.Add("rot", new float[] { (float)System.Math.Round(_transf.eulerAngles.x, 2), (float)System.Math.Round(_transf.eulerAngles.y, 2), (float)System.Math.Round(_transf.eulerAngles.z) });
+        // Each coordinate keeps two decimals.
+        items.Add("pos", new float[] { (float)System.Math.Round(_transf.position.x, 2), (float)System.Math.Round(_transf.position.y, 2), (float)System.Math.Round(_transf.position.z, 2) });
+        // So does each angle.
+        items.Add("rot", new float[] { (float)System.Math.Round(_transf.eulerAngles.x, 2), (float)System.Math.Round(_transf.eulerAngles.y, 2), (float)System.Math.Round(_transf.eulerAngles.z, 2) });
 
         return items;
     }

@@ -325,7 +325,12 @@ public class CargoTests
     [Fact]
     public void PickupFilter_LightTruckTakesLightCargoOfItsTrailerType_NoHeavyTrailer()
     {
-        using var g = Start(1, "11_7 IWEast", t => Offer(t, "11_7", (0, 1), (1, 8), (1, 4)));
+        using var g = Start(1, "11_7 IWEast", t =>
+        {
+            Offer(t, "11_7", (0, 1), (1, 8), (1, 4));
+            // A cargo the game has no properties for still comes with its trailer.
+            t.Profile.Offers[t.Server.Depots.Find(x => x.Cell == "11_7").Key][2].CargoId = 999;
+        });
         CargoBase[] waiting = Waiting("11_7");
         Assert.IsType<Trailer>(waiting[0]);
         Assert.Equal(new[] { false, true }, waiting.Skip(1).Select(Open));

@@ -136,7 +136,7 @@ public class ClimateTrafficTests
         {
             using var g = Start(() =>
             {
-                Local.GameQuality = Quality.eLow;
+                Local.GameQuality = Quality.eHigh;
                 Local.Traffic = true;
             });
             g.RunUntil(() => Cars.Length > 0);
@@ -148,6 +148,7 @@ public class ClimateTrafficTests
             Assert.InRange(Time.time - t, 3.5f, 4.2f);
             Assert.Equal("15 FPS", Text("UI/FPS"));
             Assert.Equal(0, QualitySettings.GetQualityLevel());
+            Assert.Equal(Quality.eLow, Local.GameQuality);
             Assert.Equal(1, World.AssetQuality);
             Assert.Null(TrafficSystem.Instance());
             Assert.Empty(Cars);
@@ -220,6 +221,11 @@ public class ClimateTrafficTests
         Assert.False(Climate.SunLight.enabled);
         Climate.SetTime(0.1f);
         Assert.True(Climate.SunLight.enabled);
+
+        // A level's day material takes over at once where it is in use.
+        Climate.SetTime(0.5f);
+        Climate.UpdateMaterials(new[] { new IWMaterialSwap { Base = Scenes.Lamp, Override = Scenes.Verge } });
+        Assert.Equal(Color.green, Scenes.Lamp.color);
     }
 
     [Fact]
@@ -239,6 +245,10 @@ public class ClimateTrafficTests
             g.RunUntil(() => !Shown("Climate/Rain"), 20000);
             Assert.False(TruckRain);
             Assert.True(Time.time - started >= 60f);
+            // The fade-out has reached the clear look: the next tick makes no jump.
+            float fog = RenderSettings.fogEndDistance, tod = Climate.TimeOfDay;
+            g.RunUntil(() => Climate.TimeOfDay != tod);
+            Assert.InRange(RenderSettings.fogEndDistance - fog, -2f, 2f);
         }
         finally
         {
@@ -291,15 +301,15 @@ public class ClimateTrafficTests
     }
 
     [Fact]
-    public void LowFrameTimer_OnlyOnLowQuality_ResetByAFastSecond_SwitchesOnce()
+    public void LowFrameTimer_NotOnLowQuality_ResetByAFastSecond_SwitchesOnce()
     {
-        using var g = Start(() => Local.GameQuality = Quality.eHigh);
+        using var g = Start(() => Local.GameQuality = Quality.eLow);
         try
         {
             Runtime.FrameTime = 1f / 15f;
             g.Frames(75);
             Assert.Equal(1, QualitySettings.GetQualityLevel());
-            Local.GameQuality = Quality.eLow;
+            Local.GameQuality = Quality.eMedium;
             g.Frames(38);
             Runtime.FrameTime = 1f / 60f;
             g.Frames(60);
@@ -308,6 +318,7 @@ public class ClimateTrafficTests
             g.RunUntil(() => QualitySettings.GetQualityLevel() != 1);
             Assert.InRange(Time.time - t, 3.5f, 4.2f);
             QualitySettings.SetQualityLevel(1);
+            Local.GameQuality = Quality.eMedium;
             g.Frames(75);
             Assert.Equal(1, QualitySettings.GetQualityLevel());
         }

@@ -287,6 +287,17 @@ public class DrivingTests
         Assert.True(ts.Right && !ts.Left);
         Tap(Tilt + "DirRight");
         Assert.False(ts.Right);
+
+        // Cancelled by hand after a wide steer: a new signal set there stays on.
+        HostGame.Command("tilt 0");
+        g.Frames(3);
+        Tap(Tilt + "DirLeft");
+        HostGame.Command("tilt -0.25");
+        g.Frames(3);
+        Tap(Tilt + "DirLeft");
+        Tap(Tilt + "DirLeft");
+        g.Frames(3);
+        Assert.True(ts.Left);
     }
 
     [Fact]

@@ -196,6 +196,12 @@ public class ServicesTests
         g.RunUntil(() => gate.GateCollider.enabled);
         Assert.InRange(car(), 5f, 5.5f);
         Assert.False(Shown(Menu + "Toll"));
+        // Disabled with a car inside and enabled again, it still opens for the next car.
+        g.RunUntil(() => !gate.GateCollider.enabled);
+        gate.gameObject.SetActive(false);
+        g.Frames(120);
+        gate.gameObject.SetActive(true);
+        g.RunUntil(() => !gate.GateCollider.enabled);
     }
 
     [Fact]
