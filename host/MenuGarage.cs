@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>Issue 7: the garage's sheets (vehicles, powertrain with its LCD engine, wheels, paints,
+/// <summary>The garage's sheets (vehicles, powertrain with its LCD engine, wheels, paints,
 /// accessories), the camera paths to the wheels and accessories, and the item grid prefab.</summary>
 public static partial class Scenes
 {

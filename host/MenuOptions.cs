@@ -8,7 +8,7 @@ public static partial class Scenes
     static readonly string[] QualityTexts = { "Ultra", "High", "Medium", "Low" };
     static readonly string[] GearboxTexts = { "Automatic", "Manual", "Shifter" };
 
-    /// <summary>Issue 6: the options, advanced options, controls, loading and exit sheets, and the
+    /// <summary>The options, advanced options, controls, loading and exit sheets, and the
     /// Welcome fields that lead to them.</summary>
     static partial void AddOptionsSheets(MenuContext m)
     {

@@ -112,11 +112,11 @@ public static partial class Scenes
         AddStoreSheets(m);
     }
 
-    // Issue 6: options, advanced options, controls, exit and loading sheets.
+    // Options, advanced options, controls, exit and loading sheets.
     static partial void AddOptionsSheets(MenuContext m);
-    // Issue 7: the vehicles, powertrain, wheels, paints and accessories sheets.
+    // The vehicles, powertrain, wheels, paints and accessories sheets.
     static partial void AddGarageShops(MenuContext m);
-    // Issue 8: fuel and add-funds dialogs, shop and challenge sheets.
+    // Fuel and add-funds dialogs, shop and challenge sheets.
     static partial void AddStoreSheets(MenuContext m);
 
     /// <summary>A sheet under Sheets whose visuals (Objs) are its child "Panel".</summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-    /// <summary>Issue 8: the fuel and add-funds dialogs, the shop and challenge sheets, and the
+    /// <summary>The fuel and add-funds dialogs, the shop and challenge sheets, and the
     /// Welcome sheet's links to them. Every CTSMenuSheet gets the add-funds dialog and the shop.</summary>
     static partial void AddStoreSheets(MenuContext m)
     {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 23 (trailer job), 24 (light-truck job) and 29 (ditch cargo), and the rules they rest
+/// <summary>The trailer job, the light-truck job and ditching cargo, and the rules they rest
 /// on: pickup filter by trailer type, delivery only at the destination, pool reuse.</summary>
 public class CargoTests
 {
@@ -102,7 +102,7 @@ public class CargoTests
         n == "Logo" ? row.transform.Find(n).GetComponent<UISprite>().spriteName : row.transform.Find(n).GetComponent<UILabel>().text).ToArray();
 
     [Fact]
-    public void Job23_TrailerJob_PickUp_Destination_Deliver_Reward_BonusAd()
+    public void TrailerJob_PickUp_Destination_Deliver_Reward_BonusAd()
     {
         using var g = Start(3, "6_7 IWWest");
         // Two trailers with their load and its paint; the third spawn is kept free for parking.
@@ -181,7 +181,7 @@ public class CargoTests
     }
 
     [Fact]
-    public void Job24_LightTruck_HitchesTheLightTrailer_RestoredAfterRestart_LeavesItAtTheDestination()
+    public void LightTruck_HitchesTheLightTrailer_RestoredAfterRestart_LeavesItAtTheDestination()
     {
         using var g = Start(1, "11_7 IWEast", t =>
         {
@@ -251,7 +251,7 @@ public class CargoTests
     }
 
     [Fact]
-    public void Job24_LightTruck_DrivenFromTheDirectWorldStart_StaysThePlayersVehicleInTheMenu()
+    public void LightTruck_DrivenFromTheDirectWorldStart_StaysThePlayersVehicleInTheMenu()
     {
         using var g = new TestGame();
         Scenes.TestVehicle = 1;
@@ -267,7 +267,7 @@ public class CargoTests
     }
 
     [Fact]
-    public void Job29_DitchCargo_FromTheQuitDialog()
+    public void DitchCargo_FromTheQuitDialog()
     {
         // A saved game: the light truck in its destination's cell with a load and no trailer; the
         // depot there has light cargo waiting.

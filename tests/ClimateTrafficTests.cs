@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 31 (day, night and weather), 32 (traffic) and 33 (automatic low quality), and the
+/// <summary>Day, night and weather, traffic and automatic low quality, and the
 /// rules they rest on.</summary>
 public class ClimateTrafficTests
 {
@@ -36,7 +36,7 @@ public class ClimateTrafficTests
     }
 
     [Fact]
-    public void Job31_BetaRainFadesIn_SnowZone_Tunnel_TreeLightsCycle()
+    public void BetaRainFadesIn_SnowZone_Tunnel_TreeLightsCycle()
     {
         CTSGlobals.Beta = true;
         try
@@ -92,7 +92,7 @@ public class ClimateTrafficTests
     }
 
     [Fact]
-    public void Job32_TrafficSpawnsAheadUpToItsLimit_FollowsTheRoad_PassedCarsGo_AShiftClearsIt()
+    public void TrafficSpawnsAheadUpToItsLimit_FollowsTheRoad_PassedCarsGo_AShiftClearsIt()
     {
         using var g = Start(() => Local.Traffic = true);
         Assert.Contains(Scenes.TrafficScene, Runtime.LoadedScenes);
@@ -129,7 +129,7 @@ public class ClimateTrafficTests
     }
 
     [Fact]
-    public void Job33_LowFrameRate_LowersQuality_TrafficSuspendedClearedUnloaded()
+    public void LowFrameRate_LowersQuality_TrafficSuspendedClearedUnloaded()
     {
         CTSGlobals.ShowFPS = true;
         try

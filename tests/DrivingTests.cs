@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 20 (drive) and 21 (lights, cameras, wipers), and the rules they rest on: input
+/// <summary>Driving, and lights, cameras and wipers, and the rules they rest on: input
 /// modes, gear requests, cruise control, turn signals, camera modes.</summary>
 public class DrivingTests
 {
@@ -28,7 +28,7 @@ public class DrivingTests
     }
 
     [Fact]
-    public void Job20_TiltAndPedals_DriveTheTruck_SpeedFuelExhaustDistance_EngineAndHorn()
+    public void TiltAndPedals_DriveTheTruck_SpeedFuelExhaustDistance_EngineAndHorn()
     {
         using var g = Start();
         Assert.True(Shown(Tilt + "Accel"));
@@ -89,7 +89,7 @@ public class DrivingTests
     }
 
     [Fact]
-    public void Job21_HeadlightsAndBeam_CameraButton_Wipers()
+    public void HeadlightsAndBeam_CameraButton_Wipers()
     {
         using var g = Start(() => Local.DayNightType = 1);
         string truck = Truck.name + "/";

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 6 (garage), 7 (engines), 8 (wheels), 9 (paints), 10 (accessories) and the rules they
+/// <summary>The garage, engines, wheels, paints and accessories, and the rules they
 /// rest on: list order, lock texts, owned items becoming active, purchases landing elsewhere.</summary>
 public class GarageTests
 {
@@ -65,7 +65,7 @@ public class GarageTests
     static bool Fitted(string accessory) => Part("Accessories/" + accessory).activeSelf;
 
     [Fact]
-    public void Job6_Garage_ShowsTheSavedSetup_AndOpensItsSheets()
+    public void Garage_ShowsTheSavedSetup_AndOpensItsSheets()
     {
         using var g = Player(p =>
         {
@@ -100,7 +100,7 @@ public class GarageTests
     }
 
     [Fact]
-    public void Job7_Engines_CentredOnTheActiveOne_BuyAppliesServerFunds()
+    public void Engines_CentredOnTheActiveOne_BuyAppliesServerFunds()
     {
         using var g = Player(p => p.GetVehicle(3)[1] = 5);
         OpenShop(g, "Powertrain");
@@ -139,7 +139,7 @@ public class GarageTests
     }
 
     [Fact]
-    public void Job8_Wheels_PreviewOnTheGarageTruck_Buy()
+    public void Wheels_PreviewOnTheGarageTruck_Buy()
     {
         using var g = Player(p => p.Funds = 9000);
         OpenShop(g, "Wheels");
@@ -161,7 +161,7 @@ public class GarageTests
     }
 
     [Fact]
-    public void Job9_Paints_PreviewOnTheGarageTruck_Buy()
+    public void Paints_PreviewOnTheGarageTruck_Buy()
     {
         using var g = Player(p => p.GetVehicle(3)[1] = 2);
         OpenShop(g, "Paints");
@@ -180,7 +180,7 @@ public class GarageTests
     }
 
     [Fact]
-    public void Job10_Accessories_OfOneType_ShownAsCentred_OnlyTheFittedOneLeft()
+    public void Accessories_OfOneType_ShownAsCentred_OnlyTheFittedOneLeft()
     {
         using var g = Player();
         OpenShop(g, "Accessories");

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Job 25 (GPS and navigation) and the rules it rests on: the route search over exits,
+/// <summary>GPS and navigation, and the rules it rests on: the route search over exits,
 /// the light truck's depot filter, the arrows chosen by entry and exit, reaching a target.</summary>
 public class GpsTests
 {
@@ -29,7 +29,7 @@ public class GpsTests
     static void Drive(TestGame g, string cell) => CargoTests.DriveTo(g, cell, 0, -2, () => Cell == cell, 15f);
 
     [Fact]
-    public void Job25_Gps_OffersDepotsAndFuel_ThenTheJob_TheRouteFollowsTheDrive()
+    public void Gps_OffersDepotsAndFuel_ThenTheJob_TheRouteFollowsTheDrive()
     {
         using var g = CargoTests.Start(3, "8_7 IWWest");
         // Without a job: the two nearest depots (Epic Logistics behind, reached by turning in

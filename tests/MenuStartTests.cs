@@ -5,13 +5,13 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 1 (start the menu), 2 (the server profile) and 15 (rating), and the rules they rest on.</summary>
+/// <summary>Starting the menu, the server profile and rating, and the rules they rest on.</summary>
 public class MenuStartTests
 {
     const string Notice = "UIRoot/Messages/Message/Text", Funds = Welcome + "Funds";
 
     [Fact]
-    public void Job1_FirstStartOnSmallDevice_OwnsDefaultTruck_ShowsNotice_FadesInWelcome()
+    public void FirstStartOnSmallDevice_OwnsDefaultTruck_ShowsNotice_FadesInWelcome()
     {
         using var g = new TestGame(memoryMB: 512);
         g.Frames(5);
@@ -63,7 +63,7 @@ public class MenuStartTests
     }
 
     [Fact]
-    public void Job2_NewProfileIsRegistered_ThenIntroducedWithServerState()
+    public void NewProfileIsRegistered_ThenIntroducedWithServerState()
     {
         using var g = new TestGame();
         g.WaitNote("Connected to server!");
@@ -156,7 +156,7 @@ public class MenuStartTests
     }
 
     [Fact]
-    public void Job15_RateOk_PaysAndOpensStorePage()
+    public void RateOk_PaysAndOpensStorePage()
     {
         using var g = RatePrompt();
         Tap("UIRoot/Rate/OK");

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 3 (options), 4 (advanced options), 5 (controls) and 18 (exit), and the rules they
+/// <summary>Options, advanced options, controls and exit, and the rules they
 /// rest on: nothing is saved without a change, changes made during a fade-in do not count, the mode
 /// buttons cycle.</summary>
 public class OptionsTests
@@ -40,7 +40,7 @@ public class OptionsTests
     static string Pct(float v) => v.ToString("N") + "%";
 
     [Fact]
-    public void Job3_Options_ShowSavedSettings_ChangesApply_BackSavesForTheNextStart()
+    public void Options_ShowSavedSettings_ChangesApply_BackSavesForTheNextStart()
     {
         using var g = Started();
         Local.Gearbox = GearboxType.eNone;
@@ -71,7 +71,7 @@ public class OptionsTests
     }
 
     [Fact]
-    public void Job4_AdvancedOptions_SlidersAndShadowMode_BackAppliesAndSaves()
+    public void AdvancedOptions_SlidersAndShadowMode_BackAppliesAndSaves()
     {
         using var g = Started();
         Open(g, Welcome + "Options", Opt + "Music");
@@ -103,7 +103,7 @@ public class OptionsTests
     }
 
     [Fact]
-    public void Job5_Controls_ChoicesAreSavedOnNext_ThenTheLoaderSceneLoads()
+    public void Controls_ChoicesAreSavedOnNext_ThenTheLoaderSceneLoads()
     {
         using var g = Started();
         Local.Gearbox = GearboxType.eNone;
@@ -136,7 +136,7 @@ public class OptionsTests
     }
 
     [Fact]
-    public void Job18_Escape_FadesTheMusicOutOverOneSecond_ThenQuits()
+    public void Escape_FadesTheMusicOutOverOneSecond_ThenQuits()
     {
         using var g = Started();
         // A volume chosen in the options is where the fade-out starts.

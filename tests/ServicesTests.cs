@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 26 (fuel station), 27 (toll gates and ferries) and 28 (help when stranded), and the
+/// <summary>The fuel station, toll gates and ferries, and help when stranded, and the
 /// rules they rest on: stop required, free gates, ticket used once, help reset position. The world's
 /// 9_7 has the fuel station, 5_7 a free gate, 4_7 the ferry landing (ferry gate at x 20, its map
 /// change zone at x -40..-20).</summary>
@@ -32,7 +32,7 @@ public class ServicesTests
     }
 
     [Fact]
-    public void Job26_FuelStation_ButtonInside_StopFirst_BuyFromFundsOrByAd()
+    public void FuelStation_ButtonInside_StopFirst_BuyFromFundsOrByAd()
     {
         using var g = Start("8_7 IWWest", t => { Vehicle.Fuel = 50; t.Profile.Funds = Local.Funds = 400; });
         FuelTank tank = Game.VIM.Drivetrain.fuelTanks[0];
@@ -74,7 +74,7 @@ public class ServicesTests
     }
 
     [Fact]
-    public void Job27_FreeGateOpens_FerryTicketPaid_MapChangedToTheDeliveryPort()
+    public void FreeGateOpens_FerryTicketPaid_MapChangedToTheDeliveryPort()
     {
         using var g = Start("6_7 IWWest");
         Job job = CargoTests.TakeJob(g, "6_7", 0, "Alfred Farms").Job;
@@ -113,7 +113,7 @@ public class ServicesTests
     }
 
     [Fact]
-    public void Job28_StrandedWithoutFuel_HelpRefuels_HelpButtonPutsTheTruckOnTheRoad()
+    public void StrandedWithoutFuel_HelpRefuels_HelpButtonPutsTheTruckOnTheRoad()
     {
         using var g = Start("8_7 IWWest", t => Vehicle.Fuel = 0.05f);
         FuelTank tank = Game.VIM.Drivetrain.fuelTanks[0];

@@ -8,8 +8,8 @@ using UnityEngine.Purchasing;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 11 (fuel from the menu), 12 (add funds), 13 (shop and store purchases), 14 (challenge)
-/// and 17 (stats sync), and the rules they rest on.</summary>
+/// <summary>Fuel from the menu, add funds, shop and store purchases, the challenge
+/// and stats sync, and the rules they rest on.</summary>
 public class StoreTests
 {
     const string Funds = Welcome + "Funds", Fuel = "UIRoot/BuyFuel/", Add = "UIRoot/AddFunds/", Shop = "UIRoot/Sheets/Shop/Panel/",
@@ -43,7 +43,7 @@ public class StoreTests
     };
 
     [Fact]
-    public void Job11_FuelFromMenu_PaidFromFunds()
+    public void FuelFromMenu_PaidFromFunds()
     {
         using var g = Menu(TankAt(100));
         Assert.Equal("25%", Text(Welcome + "Fuel/Level"));
@@ -97,7 +97,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void Job12_AddFunds_PackDeclined_AdPays()
+    public void AddFunds_PackDeclined_AdPays()
     {
         using var g = Menu();
         Tap(Welcome + "AddFunds");
@@ -154,7 +154,7 @@ public class StoreTests
         Runtime.SceneObjects().First(o => o.transform.parent?.name == "Grid" && o.GetComponentInChildren<UILabel>().text == title);
 
     [Fact]
-    public void Job13_Shop_FreeOffer_ThenBack()
+    public void Shop_FreeOffer_ThenBack()
     {
         using var g = Menu();
         Open(g, Welcome + "Shop");
@@ -228,7 +228,7 @@ public class StoreTests
         .Select(h => h.Widgets[0].GetComponent<UILabel>().text + " " + h.Widgets[1].GetComponent<UILabel>().text + " at " + h.transform.localPosition.y));
 
     [Fact]
-    public void Job14_Challenge_CountsDown_AsksAgain_StopsOnLeaving()
+    public void Challenge_CountsDown_AsksAgain_StopsOnLeaving()
     {
         using var g = Menu();
         g.Profile.ChallengeValue = 3;
@@ -323,7 +323,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void Job17_StatsSentOneByOne_AfterReturnFromWorld()
+    public void StatsSentOneByOne_AfterReturnFromWorld()
     {
         using var g = Menu();
         Drive(1200);

@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-/// <summary>Jobs 16 (start driving), 19 (start the world), 22 (streaming) and 30 (quit, pause,
-/// resume), and the rules they rest on.</summary>
+/// <summary>Start driving, start the world, streaming, and quit, pause and
+/// resume, and the rules they rest on.</summary>
 public class WorldTests
 {
     const string Menu = "UI/Menu/", Quit = "UI/QuitConfirm/";
@@ -30,7 +30,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job16_StartGame_UploadsChangedSave_FadesMusic_LoadsTheWorld()
+    public void StartGame_UploadsChangedSave_FadesMusic_LoadsTheWorld()
     {
         using var g = new TestGame();
         g.WaitNote("Connected to server!");
@@ -49,7 +49,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job16_NoVehicleSelected_SaysSo()
+    public void NoVehicleSelected_SaysSo()
     {
         using var g = new TestGame();
         g.WaitNote("Connected to server!");
@@ -60,7 +60,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job19_WorldStart_InputFarClipFundsFadeBannerClockSpawnTraffic()
+    public void WorldStart_InputFarClipFundsFadeBannerClockSpawnTraffic()
     {
         using var g = Start(() =>
         {
@@ -93,7 +93,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job19_LowQuality_GamepadAndNight_SavedSpawn()
+    public void LowQuality_GamepadAndNight_SavedSpawn()
     {
         using var g = Start(() =>
         {
@@ -115,7 +115,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job19_DayNightTypeOne_PinsNoon_LightsOff()
+    public void DayNightTypeOne_PinsNoon_LightsOff()
     {
         using var g = Start(() => Local.DayNightType = 1);
         Assert.Equal(0.5f, IWClimate.Instance.TimeOfDay);
@@ -123,7 +123,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job22_DrivingAcrossABorder_StreamsCells_RecordsSpawn_RoutesOnceToADepot()
+    public void DrivingAcrossABorder_StreamsCells_RecordsSpawn_RoutesOnceToADepot()
     {
         using var g = Start(() => Local.InputMode = InputMode.eButtons);
         Assert.Equal("7_7 8_7 9_7", Loaded);
@@ -150,7 +150,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job30_QuitDialog_PausesAndResumes_YesSavesAndLoadsTheMenu_TheTruckComesBack()
+    public void QuitDialog_PausesAndResumes_YesSavesAndLoadsTheMenu_TheTruckComesBack()
     {
         using var g = Start(() => Local.InputMode = InputMode.eButtons);
         Drive(g, () => Truck.transform.position.x > -30f);
@@ -193,7 +193,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void Job30_AppPause_OpensTheDialogAndSaves_QuitAppSavesAndQuits()
+    public void AppPause_OpensTheDialogAndSaves_QuitAppSavesAndQuits()
     {
         using var g = Start();
         Local.ServerSaved = true;
