@@ -299,7 +299,7 @@ public class CTSGameManager : CarGameManager
             this._objectCache.Add(key, new BetterList<GameObject>());
         }
         BetterList<GameObject> list = this._objectCache[key];
-        if (list.Count == 0)
+        if (list.size == 0)
         {
             // Creates the instance at the requested position; the next lines set position and
             // rotation again for reused objects too.

@@ -332,7 +332,7 @@ public class ChallengeSheet : CTSMenuSheet
 	
 	GameObject GetRewardObject()
 	{
-		if (_rewardCache.Count > 0)
+		if (_rewardCache.size > 0)
 		{
 			GameObject go = _rewardCache.Pop();
 			go.SetActive(true);

@@ -46,14 +46,14 @@ public class IWCellData {
 			}
 			if (altitude != 0)
 				d.Add("alt", altitude);
-			if (assets.Count > 0) {
+			if (assets.size > 0) {
 				List<object> a = new List<object>();
 				foreach (IWAssetData x in assets) {
 					a.Add(x.Data);
 				}
 				d.Add("assets", a);
 			}
-			if (npctargets != null && npctargets.Count > 0) {
+			if (npctargets != null && npctargets.size > 0) {
 				Dictionary<string, object> npcd = new Dictionary<string, object>();
 				npcd.Add("min", minnpcs);
 				npcd.Add("max", maxnpcs);

@@ -541,7 +541,7 @@ public class IWManager : MonoBehaviour
         {
             return true;
         }
-        for (int i = 0; i < cd.assets.Count; i++)
+        for (int i = 0; i < cd.assets.size; i++)
         {
             if (cd.destinations && cd.destassets != null && !ListHas(cd.destassets, i))
             {
@@ -558,7 +558,7 @@ public class IWManager : MonoBehaviour
 
     private static bool ListHas(BetterList<int> list, int v)
     {
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < list.size; i++)
         {
             if (list[i] == v) return true;
         }

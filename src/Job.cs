@@ -50,7 +50,7 @@ public class Job {
 	}
 
 	public JobDestination GetDestination(int idx) {
-		if( _destinations.Count>idx ) {
+		if( _destinations.size>idx ) {
 			return _destinations[idx];
 		}
 		return null;

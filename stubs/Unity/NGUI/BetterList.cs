@@ -8,7 +8,6 @@ public class BetterList<T> : IEnumerable<T>
     public T[] buffer = new T[8];
     public int size;
 
-    public int Count => size;
     public T this[int i] { get => buffer[i]; set => buffer[i] = value; }
 
     public IEnumerator<T> GetEnumerator()
