@@ -411,9 +411,9 @@ public class CTSGameManager : CarGameManager
                         }
                         
                         // Light trucks route only to depots that pass FilterLightCargoCenters.
-                        LightTruck lighttrailer = _vim as LightTruck;
+                        LightTruck lighttruck = _vim as LightTruck;
                         IWManager.IWRouteData[] rdlist;
-                        if (lighttrailer != null)
+                        if (lighttruck != null)
                         {
                             rdlist = _iw.FindDestinationRoute(spawncell, start_point, IWDestinationType.IWDestination3, 1, FilterLightCargoCenters);
                         }
@@ -1077,8 +1077,8 @@ public class CTSGameManager : CarGameManager
                     cc.RemoveParking();
 
                     // Light trucks reopen the depot's pickup once their cargo is dropped.
-                    LightTruck lighttrailer = vim as LightTruck;
-                    if (lighttrailer != null)
+                    LightTruck lighttruck = vim as LightTruck;
+                    if (lighttruck != null)
                     {
                         cc.ActivatePickup(true);
                     }
@@ -1425,13 +1425,13 @@ public class CTSGameManager : CarGameManager
     private void OnOpenGPSBtn()
     {
         IWPlayer iwp = IWPlayer.Instance;
-        LightTruck lighttrailer = this._vim as LightTruck;
+        LightTruck lighttruck = this._vim as LightTruck;
         IWManager.IWRouteData[] rdlist = null;
         
         // filter out light cargo centers for light trailers
         if (this._job == null)
         {
-            if (lighttrailer != null)
+            if (lighttruck != null)
             {
                 if (iwp.Waypoint)
                 {
@@ -1764,11 +1764,11 @@ public class CTSGameManager : CarGameManager
         this._local.Ads.ShowRewardedVideo(
             () =>
             {
-                Dictionary<string, object> selvonoAdData = new Dictionary<string, object>();
-                selvonoAdData.Add("id", this._local.ActiveProfile.ID);
-                selvonoAdData.Add("token", this._local.Token);
-                selvonoAdData.Add("consume", true);
-                this._api.SendRequest("/ad/", selvonoAdData, OnAdTollCompleted);
+                Dictionary<string, object> postData = new Dictionary<string, object>();
+                postData.Add("id", this._local.ActiveProfile.ID);
+                postData.Add("token", this._local.Token);
+                postData.Add("consume", true);
+                this._api.SendRequest("/ad/", postData, OnAdTollCompleted);
             });
     }
 
@@ -1909,7 +1909,7 @@ public class CTSGameManager : CarGameManager
         this._vim.CameraScript.enabled = true;
     }
 
-    private void CruiseCallaback(object arg)
+    private void CruiseCallback(object arg)
     {
         bool e = (bool)arg;
         this._gmh.CruiseControl.defaultColor = (e) ? Color.blue : Color.white;
@@ -1921,7 +1921,7 @@ public class CTSGameManager : CarGameManager
         {
             return;
         }
-        this._vim.SetCruiseControl(CruiseCallaback);
+        this._vim.SetCruiseControl(CruiseCallback);
     }
 
     public void OnHelp()
@@ -2007,11 +2007,11 @@ public class CTSGameManager : CarGameManager
         this._local.Ads.ShowRewardedVideo(
             () =>
             {
-                Dictionary<string, object> selvonoAdData = new Dictionary<string, object>();
-                selvonoAdData.Add("id", this._local.ActiveProfile.ID);
-                selvonoAdData.Add("token", this._local.Token);
-                selvonoAdData.Add("consume", true);
-                this._api.SendRequest("/ad/", selvonoAdData, OnHelpAdCompleted);
+                Dictionary<string, object> postData = new Dictionary<string, object>();
+                postData.Add("id", this._local.ActiveProfile.ID);
+                postData.Add("token", this._local.Token);
+                postData.Add("consume", true);
+                this._api.SendRequest("/ad/", postData, OnHelpAdCompleted);
             });
     }
 
@@ -2116,13 +2116,13 @@ public class CTSGameManager : CarGameManager
             this._local.Ads.ShowRewardedVideo(
                 () =>
                 {
-                    Dictionary<string, object> selvonoAdData = new Dictionary<string, object>();
-                    selvonoAdData.Add("id", this._local.ActiveProfile.ID);
-                    selvonoAdData.Add("token", this._local.Token);
+                    Dictionary<string, object> postData = new Dictionary<string, object>();
+                    postData.Add("id", this._local.ActiveProfile.ID);
+                    postData.Add("token", this._local.Token);
                     // consume false credits the ad instead of spending it, unlike the toll and
                     // help ad requests.
-                    selvonoAdData.Add("consume", false);
-                    this._api.SendRequest("/ad/", selvonoAdData, OnRewardAdCompleted);
+                    postData.Add("consume", false);
+                    this._api.SendRequest("/ad/", postData, OnRewardAdCompleted);
                 });
         }
         else
@@ -2222,8 +2222,8 @@ public class CTSGameManager : CarGameManager
                 }
                 if (cc)
                 {
-                    LightTruck lighttrailer = this._vim as LightTruck;
-                    if (lighttrailer != null)
+                    LightTruck lighttruck = this._vim as LightTruck;
+                    if (lighttruck != null)
                     {
                         cc.ActivatePickup(true);
                     }

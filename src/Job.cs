@@ -14,7 +14,7 @@ public class Job {
     private int _cargoid;
     private int _weight;
 
-    private List<string> _targetes;
+    private List<string> _targets;
     
     private int _progress;
 	private string _pickup;
@@ -71,12 +71,12 @@ public class Job {
 
 	public string Destination {
 			get {
-				if( _targetes.Count>0 ) {
-					int idx = _targetes[0].LastIndexOf(" ");
+				if( _targets.Count>0 ) {
+					int idx = _targets[0].LastIndexOf(" ");
 					if( idx>=0 ){
-						return _targetes[0].Substring(0, idx);
+						return _targets[0].Substring(0, idx);
 					}
-					return _targetes[0];
+					return _targets[0];
 				}
 				return String.Empty;
 			}
@@ -84,18 +84,18 @@ public class Job {
 
 	public bool International {
 		get {
-			return _targetes!=null && _targetes.Count>1; 
+			return _targets!=null && _targets.Count>1; 
 		}
 	}
 
 	public string PickupPort {
 		get{
-			if( _targetes.Count>0 ) {
-				int idx = _targetes[0].LastIndexOf(" ");
+			if( _targets.Count>0 ) {
+				int idx = _targets[0].LastIndexOf(" ");
 				if( idx>=0 ){
-					return _targetes[0].Substring(0, idx);
+					return _targets[0].Substring(0, idx);
 				}
-				return _targetes[0];
+				return _targets[0];
 			}
 			return String.Empty;
 		}
@@ -103,8 +103,8 @@ public class Job {
 
 	public string DeliveryPort {
 		get {
-			if( _targetes.Count>1 ) {
-				return _targetes[1];
+			if( _targets.Count>1 ) {
+				return _targets[1];
 			}
 			return String.Empty;
 		}
@@ -112,8 +112,8 @@ public class Job {
 
 	public string DeliveryDestination {
 		get {
-			if( _targetes.Count>2 ) {
-				return _targetes[2];
+			if( _targets.Count>2 ) {
+				return _targets[2];
 			}
 			return String.Empty;
 		}
@@ -121,8 +121,8 @@ public class Job {
 
 	public string DeliveryMap {
 		get {
-			if( _targetes.Count>3 ) {
-				return _targetes[3];
+			if( _targets.Count>3 ) {
+				return _targets[3];
 			}
 			return String.Empty;
 		}
@@ -130,10 +130,10 @@ public class Job {
 
 	public List<string> TargetDestination {
 		get {
-			return _targetes;
+			return _targets;
 		}
 		set {
-			_targetes = value;
+			_targets = value;
 		}
 	}
 	

@@ -166,10 +166,10 @@ public class LightTruck : VehicleInputManager
 		    CargoBase cb = ls.GetComponent<CargoBase>();
 		    AttachCargo(cb);
 		    if( c.Contains("dest") ) {
-				IList targetes = c["dest"] as IList;
-			    if( targetes!=null ) {
+				IList targets = c["dest"] as IList;
+			    if( targets!=null ) {
 				    List<string> dest = new List<string>(4);
-				    foreach( string t in targetes ) {
+				    foreach( string t in targets ) {
 					    dest.Add(t);
 				    }
 				    j.TargetDestination = dest;

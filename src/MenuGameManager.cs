@@ -116,7 +116,7 @@ public class MenuGameManager : MonoBehaviour
         {
              // First stats sync after one second; each successful reply schedules the next, so
              // sending is one batch at a time.
-             _syncStatsTimer = vp_Timer.In(1.0f, new vp_Timer.Callback(SyncronizeStats), 1, 0.0f);
+             _syncStatsTimer = vp_Timer.In(1.0f, new vp_Timer.Callback(SynchronizeStats), 1, 0.0f);
         }
 
         if (iosAsk) MessageManager.Instance.AddMessage("We use device identifiers to personalise your profile and ads.", "Info");
@@ -337,7 +337,7 @@ public class MenuGameManager : MonoBehaviour
         }
     }
 
-    private void SyncronizeStats()
+    private void SynchronizeStats()
     {
         Profile pro = _local.ActiveProfile;
         // Stats need a registered profile with a unique id and a connection; otherwise syncing
@@ -376,7 +376,7 @@ public class MenuGameManager : MonoBehaviour
             _local.ServerSaved = true;
             _local.Save(_data);
 
-            _syncStatsTimer = vp_Timer.In(1.0f, new vp_Timer.Callback(SyncronizeStats), 1, 0.0f);
+            _syncStatsTimer = vp_Timer.In(1.0f, new vp_Timer.Callback(SynchronizeStats), 1, 0.0f);
         }
         else if (r.Error == "errSerial" || r.Error == "errNoVehicle")
         {            

@@ -40,7 +40,7 @@ public class Rain : MonoBehaviour
         return _wipers;
     }
 
-    public void SetCamraLocation(bool firstPerson)
+    public void SetCameraLocation(bool firstPerson)
     {
         _firstPerson = firstPerson;
         Apply();

@@ -135,26 +135,26 @@ public class Trailer : CargoBase
                 // Load per wheel spread evenly over all wheels, divided by travel and raised 15%,
                 // so a full load uses most of the travel. Example: 10000 kg on 6 wheels with 0.2
                 // travel gives 16333 N, 81667, then about 93917. All axles get the same rate.
-                float frontWeightLoad = GetComponent<Rigidbody>().mass * 9.8f / (float)wheels.Length;
-                float specringTarget = frontWeightLoad / axles.frontAxle.suspensionTravel;
-                specringTarget *= 1.15f;
-                axles.frontAxle.suspensionRate = specringTarget;
+                float weightPerWheel = GetComponent<Rigidbody>().mass * 9.8f / wheels.Length;
+                float suspensionRate = weightPerWheel / axles.frontAxle.suspensionTravel;
+                suspensionRate *= 1.15f;
+                axles.frontAxle.suspensionRate = suspensionRate;
                 foreach (var w in axles.frontAxle.wheels)
                 {
-                    w.suspensionRate = specringTarget;
+                    w.suspensionRate = suspensionRate;
                 }
-                axles.rearAxle.suspensionRate = specringTarget;
+                axles.rearAxle.suspensionRate = suspensionRate;
                 foreach (var w in axles.rearAxle.wheels)
                 {
-                    w.suspensionRate = specringTarget;
+                    w.suspensionRate = suspensionRate;
                 }
                 foreach (var ax in axles.otherAxles)
                 {
                     foreach (var w in ax.wheels)
                     {
-                        w.suspensionRate = specringTarget;
+                        w.suspensionRate = suspensionRate;
                     }
-                    ax.suspensionRate = specringTarget;
+                    ax.suspensionRate = suspensionRate;
                 }
             }
             else

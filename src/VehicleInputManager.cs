@@ -743,7 +743,7 @@ public class VehicleInputManager : CarController {
         SetCamera(_cam);
         
         if (_rain)
-            _rain.SetCamraLocation(IsFirstPersonCamera());
+            _rain.SetCameraLocation(IsFirstPersonCamera());
 
         return _cam;
     }
