@@ -14,23 +14,23 @@ public class GamepadPlayerInput : PlayerInput
 
         // Triggers appear to rest at -1 and reach 1 when pressed, so adding 1 and halving maps
         // them to 0..1; for example -1 gives 0 and 0 gives 0.5.
-        float buttondown = Input.GetAxisRaw("ThrottleAxis");
+        float axisValue = Input.GetAxisRaw("ThrottleAxis");
         // Until the axis first moves past 0.1 the output stays 0, so an untouched trigger reading
         // 0 at start does not count as half throttle.
-        if (Mathf.Abs(buttondown) > 0.1f)
+        if (Mathf.Abs(axisValue) > 0.1f)
         {
             _throttle = true;
         }
-        buttondown += 1f;
-        throttleInput = _throttle ? Mathf.Lerp(0f, 1f, buttondown / 2f) : 0f;
+        axisValue += 1f;
+        throttleInput = _throttle ? Mathf.Lerp(0f, 1f, axisValue / 2f) : 0f;
 
-        buttondown = Input.GetAxisRaw("BrakeAxis");
-        if (Mathf.Abs(buttondown) > 0.1f)
+        axisValue = Input.GetAxisRaw("BrakeAxis");
+        if (Mathf.Abs(axisValue) > 0.1f)
         {
             _brake = true;
         }
-        buttondown += 1f;
-        brakeInput = _brake ? Mathf.Lerp(0f, 1f, buttondown / 2f) : 0f;
+        axisValue += 1f;
+        brakeInput = _brake ? Mathf.Lerp(0f, 1f, axisValue / 2f) : 0f;
 
         steerInput = Input.GetAxisRaw("SteeringAxis");
         // Steering below 0.2 either way is dead zone.

@@ -21,11 +21,11 @@ public class LightTruck : VehicleInputManager
         }
         LightCargo lc = _myCargo as LightCargo;
         if( lc!=null && lc.CargoRenderer!=null ) {
-            LightCargo cargoRenderer = Cargo as LightCargo;
-            if( cargoRenderer!=null ) {
-                var mhl = lc.CargoRenderer.sharedMaterials;
-                mhl[lc.MaterialSlot] = cargoRenderer.CargoRenderer.sharedMaterials[cargoRenderer.MaterialSlot];
-                lc.CargoRenderer.sharedMaterials = mhl;
+            LightCargo attachedCargo = Cargo as LightCargo;
+            if( attachedCargo!=null ) {
+                var materials = lc.CargoRenderer.sharedMaterials;
+                materials[lc.MaterialSlot] = attachedCargo.CargoRenderer.sharedMaterials[attachedCargo.MaterialSlot];
+                lc.CargoRenderer.sharedMaterials = materials;
             }
         }
         if( VisualCargo ) {
@@ -84,9 +84,9 @@ public class LightTruck : VehicleInputManager
         }
         LightCargo lc = _myCargo as LightCargo;
         if( lc!=null && lc.CargoRenderer!=null ) {
-            var mhl = lc.CargoRenderer.sharedMaterials;
-            mhl[lc.MaterialSlot] = lc.DefaultMaterial;
-            lc.CargoRenderer.sharedMaterials = mhl;
+            var materials = lc.CargoRenderer.sharedMaterials;
+            materials[lc.MaterialSlot] = lc.DefaultMaterial;
+            lc.CargoRenderer.sharedMaterials = materials;
         }
         if( VisualCargo ) {
             VisualCargo.SetActive(false);

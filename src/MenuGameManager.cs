@@ -57,7 +57,7 @@ public class MenuGameManager : MonoBehaviour
 	// Use this for initialization
 	void Start ()
     {        
-        bool syncstats = false;
+        bool firstVisit = false;
         bool iosAsk = false;
         _local = LocalPlayer.Instance();
         _api = GetComponent<APIManager>();
@@ -88,8 +88,8 @@ public class MenuGameManager : MonoBehaviour
                 iosAsk = true;
             }
             NGUITools.soundVolume = _local.SoundFxVolume;
-            // syncstats marks the first menu visit of this run.
-            syncstats = true;
+            // Marks the first menu visit of this run.
+            firstVisit = true;
             _local.SaveGameLoaded = true;
             IAPManager.Instance.Initialize(_local);
         }
@@ -107,12 +107,12 @@ public class MenuGameManager : MonoBehaviour
         GarageSheet.SpawnVehicle(_local.VehicleID);      
 
         // Ads and stats sync run only on returning to the menu from a level, not on first start.
-        if (!syncstats)
+        if (!firstVisit)
         {
             if (_local.IsAds() && _local.Ads.IsVideoReady()) _local.Ads.ShowVideo();
         }
         
-        if (!syncstats)
+        if (!firstVisit)
         {
              // First stats sync after one second; each successful reply schedules the next, so
              // sending is one batch at a time.

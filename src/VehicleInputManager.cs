@@ -357,12 +357,12 @@ public class VehicleInputManager : CarController {
             Axles a = _cargo.GetComponent<Axles>();
             if (a != null)
             {
-                Wheel[] w1 = this.allWheels;
-                Wheel[] w2 = a.allWheels;
-                Wheel[] w3 = new Wheel[w1.Length + w2.Length];
-                w1.CopyTo(w3, 0);
-                w2.CopyTo(w3, w1.Length);
-                allWheels = w3;
+                Wheel[] truckWheels = this.allWheels;
+                Wheel[] trailerWheels = a.allWheels;
+                Wheel[] combinedWheels = new Wheel[truckWheels.Length + trailerWheels.Length];
+                truckWheels.CopyTo(combinedWheels, 0);
+                trailerWheels.CopyTo(combinedWheels, truckWheels.Length);
+                allWheels = combinedWheels;
             }
         }
     }
