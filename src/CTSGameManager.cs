@@ -849,8 +849,6 @@ public class CTSGameManager : CarGameManager
     {
         base.SpawnLocalVehicle(vehicleID);
         IWPlayer playerComponent = _localVehicle.AddMissingComponent<IWPlayer>();
-        Drivetrain drivetrain = _localVehicle.GetComponent<Drivetrain>();
-        Axles axles = _localVehicle.GetComponent<Axles>();
         _vim = _localVehicle.GetComponent<VehicleInputManager>();
         this._checkFuel = true;
         GameMenuHelper gmh = GameMenuHelper.Instance;
@@ -964,9 +962,7 @@ public class CTSGameManager : CarGameManager
     {
         if (this._localVehicle)
         {
-            VehicleInputManager vim = this._vim;
-            bool result = vim.ChangeHeadlights();
-            if (result)
+            if (this._vim.ChangeHeadlights())
             {
                 GameMenuHelper gmh = GameMenuHelper.Instance;
                 gmh.Headlights.defaultColor = Color.green;
@@ -1309,8 +1305,7 @@ public class CTSGameManager : CarGameManager
             }
             if (MainCamera.transform.parent == null)
             {
-                Vector3 camPos = MainCamera.transform.position;
-                MainCamera.transform.position = camPos + mvdist;
+                MainCamera.transform.position += mvdist;
             }
 
             this._vim.OnMapShift(mvdist);
@@ -2105,8 +2100,7 @@ public class CTSGameManager : CarGameManager
         this._vim.CameraScript.enabled = true;
         this._vim.enabled = true;
 
-        int funds = (int)arg;
-        this.UpdateFunds(funds);
+        this.UpdateFunds((int)arg);
     }
 
     private void OnRewardBonus()

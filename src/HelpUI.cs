@@ -60,8 +60,7 @@ public class HelpUI : MonoBehaviour
         gameObject.SetActive(true);
         AdLbl.text = ads ? "Free Help!" : "Free help not available!";
         PayLbl.text = "Pay $" + adValue;
-        var btn = AdLbl.GetComponentInParent<UIButton>();
-        btn.isEnabled = ads;
+        AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
         var ta = GetComponent<TweenAlpha>();
         // Clears the previous Hide handler so fading in does not deactivate the panel.
         ta.onFinished.Clear();

@@ -108,9 +108,7 @@ public class JobDestinationUI : MonoBehaviour
 		{
 			_init = false;
 
-			UIPanel pnl = NGUITools.FindInParents<UIPanel>(Grid.gameObject);
-
-			pnl.UpdateAnchors();
+			NGUITools.FindInParents<UIPanel>(Grid.gameObject).UpdateAnchors();
 			
 			Grid.Reposition();
 
@@ -132,9 +130,7 @@ public class JobDestinationUI : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
 
-		UIScrollView sv = Grid.GetComponentInParent<UIScrollView>();
-
-		sv.ResetPosition();
+		Grid.GetComponentInParent<UIScrollView>().ResetPosition();
 
 		TweenAlpha tw = GetComponent<TweenAlpha>();
 
@@ -190,7 +186,7 @@ public class JobDestinationUI : MonoBehaviour
 
 			(wh.Widgets[0] as UISprite).spriteName = FindSpriteName(jd.Name);
 			(wh.Widgets[1] as UILabel).text = jd.Name;
-			(wh.Widgets[2] as UILabel).text = ((jd.Simpledistance * 60 / 10)).ToString() + "km";
+			(wh.Widgets[2] as UILabel).text = (jd.Simpledistance * 60 / 10).ToString() + "km";
 			(wh.Widgets[3] as UILabel).text = "$" + jd.Reward.ToString();
 
 			Tag t = go.GetComponent<Tag>();
@@ -214,7 +210,7 @@ public class JobDestinationUI : MonoBehaviour
 
 		if (vim)
 		{
-			((vim.CameraScript)).enabled = false;
+			vim.CameraScript.enabled = false;
 		}
 
 		gameObject.SetActive(true);

@@ -143,9 +143,7 @@ public class LTTrailer : Trailer
 	{
 		foreach (GameObject go in TrailerComponents)
 		{
-			Vector3 pos = go.transform.position;
-
-			go.transform.position = pos + shift;
+			go.transform.position += shift;
 		}
 	}
 

@@ -314,8 +314,7 @@ public class  LocalPlayer {
             _activeProfile = new Profile(fileOut["Profile"] as IDictionary);
         }
         if( fileOut.ContainsKey("GameData") ) {
-            object gameData = fileOut["GameData"];
-		    gdp.Data = gameData;
+		    gdp.Data = fileOut["GameData"];
         }
 
         return true;

@@ -136,7 +136,7 @@ public abstract class PlayerInput : MonoBehaviour
         {
             return;
         }
-        if (_gearbox == 0 || !_drivetrain)
+        if (_gearbox == (int)GearboxType.eAutomatic || !_drivetrain)
         {
             GearboxAction(new object[] { false, dir });
         }

@@ -304,8 +304,7 @@ public class VehicleInputManager : CarController {
         }
         
         // track our distance traveled
-        float traveled = (_transf.position - _prevPos).magnitude;
-        _travelDistance += traveled;
+        _travelDistance += (_transf.position - _prevPos).magnitude;
         _prevPos = _transf.position;
 
         // update dynamic traction
@@ -524,15 +523,15 @@ public class VehicleInputManager : CarController {
         SetProperties(vp);
 
         // make sure the shifter gearbox is not selectable for this vehicle
-        if (vp.ID == 20 && gearbox > 1) gearbox = 1;
+        if (vp.ID == 20 && gearbox > (int)GearboxType.eManual) gearbox = (int)GearboxType.eManual;
 
-        if (gearbox > 0)
+        if (gearbox > (int)GearboxType.eAutomatic)
             dt.autoReverse = false;
 
-        if (gearbox > 1)
+        if (gearbox > (int)GearboxType.eManual)
             dt.shifter = true;
 
-        if (gearbox > 1)
+        if (gearbox > (int)GearboxType.eManual)
             dt.automatic = false;
 
         // make sure we don't crunch gears on start
@@ -934,8 +933,7 @@ public class VehicleInputManager : CarController {
 
     public virtual void OnMapShift(Vector3 shift)
     {
-        Vector3 pos = _transf.position;
-        _transf.position = pos + shift;
+        _transf.position += shift;
 
         CameraSmoothFollow cam = MainCamera as CameraSmoothFollow;
         if (cam) cam.Reset();
@@ -1166,8 +1164,7 @@ public class VehicleInputManager : CarController {
 
     public void SetAccessories(int[] accessories)
     {
-        AccessoryProperties[] ap = Accessories;
-        foreach (AccessoryProperties a in ap)
+        foreach (AccessoryProperties a in Accessories)
         {
             // accessories is indexed by type and holds the chosen ID for each type. It must cover
             // every type value.
