@@ -65,8 +65,7 @@ public class AddFundsUI : MonoBehaviour {
     } else {
       AdsLbl.text = "Sorry, free funds not available!";
     }
-    UIButton parent = AdsLbl.GetComponentInParent<UIButton>();
-    parent.isEnabled = ads && (adValue > 0);
+    AdsLbl.GetComponentInParent<UIButton>().isEnabled = ads && (adValue > 0);
 
     // buy labels
     foreach (GameObject gob in BuyFundsBtn) {

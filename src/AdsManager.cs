@@ -26,8 +26,8 @@ public class AdsManager {
     }
   }
 
-  private void InitializeBanner(string gameid, bool dev) {
-    _banner = new BannerView(gameid, AdSize.Banner, AdPosition.Top);
+  private void InitializeBanner(string adUnitId, bool dev) {
+    _banner = new BannerView(adUnitId, AdSize.Banner, AdPosition.Top);
     _banner.OnAdLoaded += HandleBannerLoaded;
     _banner.OnAdClosed += HandleBannerClosed;
 

@@ -302,7 +302,7 @@ public class ChallengeSheet : CTSMenuSheet
 		int value = (int)((long)lst[4]);
 
 		// Get the mapped position (reward position to screen position)
-		float f = (float)pos / 100.0f;
+		float f = pos / 100.0f;
 
 		// Instantiate new label
 		int len = Mathf.RoundToInt(ChallengeSlider.GetComponent<UIWidget>().localSize.y - 8.0f);
@@ -340,7 +340,7 @@ public class ChallengeSheet : CTSMenuSheet
 		}
 		else
 		{
-			return Instantiate(RewardPrefab) as GameObject;
+			return Instantiate(RewardPrefab);
 		}
 	}
 

@@ -33,7 +33,7 @@ public class GarageSheet : CTSMenuSheet
         _spawnedid = id;
         if (vp == null) return;
                 
-        _activeVehicle = (GameObject)GameObject.Instantiate(vp.Prefab, VehicleSpawnLocation.position, VehicleSpawnLocation.rotation);
+        _activeVehicle = GameObject.Instantiate(vp.Prefab, VehicleSpawnLocation.position, VehicleSpawnLocation.rotation);
         VehicleInputManager inputMgr = _activeVehicle.GetComponent<VehicleInputManager>();
         // The spawned vehicle is a static showcase: input is off and exterior-only objects are
         // hidden.
@@ -83,8 +83,7 @@ public class GarageSheet : CTSMenuSheet
     /// </summary>
     public void ResetProperties()
     {
-        VehicleProperties vp = _data.GetVehicle(_spawnedid);
-        SetProperties(vp);
+        SetProperties(_data.GetVehicle(_spawnedid));
     }
 
     private void SetProperties(VehicleProperties vp)

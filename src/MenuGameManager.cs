@@ -35,7 +35,7 @@ public class MenuGameManager : MonoBehaviour
         GameObject obj = GameObject.Find("_GameData_");
         if (obj == null)
         {
-            obj = (GameObject)Object.Instantiate(GameDataPrefab);
+            obj = Object.Instantiate(GameDataPrefab);
             obj.name = "_GameData_";            
         }
         _data = obj.GetComponent<GameDataProperties>();
@@ -95,8 +95,7 @@ public class MenuGameManager : MonoBehaviour
         }
         _local.RealGameplay = true;        
 
-        TweenVolume vol = GetComponent<TweenVolume>();
-        vol.to = _local.MusicVolume;
+        GetComponent<TweenVolume>().to = _local.MusicVolume;
 
         foreach (MenuSheet sheet in sheets)
         {
@@ -169,8 +168,7 @@ public class MenuGameManager : MonoBehaviour
   
     public void RegisterFreeIap(string iapid)
     {
-        Product item = IAPManager.Instance.GetProduct(iapid);
-        SendIAPServer(item, "freeiap");
+        SendIAPServer(IAPManager.Instance.GetProduct(iapid), "freeiap");
     }
 
     /// <summary>

@@ -49,7 +49,7 @@ public class OptionsSheet : MenuSheet
         // eNone has no toggle of its own, so it falls back to the first gearbox toggle.
         if (_local.Gearbox == GearboxType.eNone)
         {
-            this.Gearbox[0].value = true;
+            this.Gearbox[(int)GearboxType.eAutomatic].value = true;
         }
         else
         {

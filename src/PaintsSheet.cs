@@ -54,9 +54,7 @@ public class PaintsSheet : CTSMenuSheet
         {
             _init = false;
 
-            UIPanel P = NGUITools.FindInParents<UIPanel>(Grid.gameObject);
-
-            P.UpdateAnchors();
+            NGUITools.FindInParents<UIPanel>(Grid.gameObject).UpdateAnchors();
             Grid.Reposition();
             CoC.CenterOn(_initialCenterOn);
         }

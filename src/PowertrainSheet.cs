@@ -38,9 +38,7 @@ public class PowertrainSheet : CTSMenuSheet
         {
             _init = false;
             
-            UIPanel P = NGUITools.FindInParents<UIPanel>(Grid.gameObject);
-
-            P.UpdateAnchors();
+            NGUITools.FindInParents<UIPanel>(Grid.gameObject).UpdateAnchors();
             Grid.Reposition();
             // Layout is deferred one frame so anchors and grid positions include the new children
             // before centring.

@@ -74,8 +74,7 @@ public class Profile {
     
     public Stats AddStats() {
         Dictionary<string, object> d = new Dictionary<string, object>();
-        IList l = Stats;
-        l.Add(d);
+        Stats.Add(d);
         return new Stats(d);
     }
 

@@ -37,8 +37,7 @@ public class WheelsSheet : CTSMenuSheet {
     if (_init) {
       _init = false;
 
-      UIPanel panel = NGUITools.FindInParents<UIPanel>(Grid.gameObject);
-      panel.UpdateAnchors();
+      NGUITools.FindInParents<UIPanel>(Grid.gameObject).UpdateAnchors();
       Grid.Reposition();
       CoC.CenterOn(_initialCenterOn);
     }
