@@ -158,9 +158,7 @@ public class IWCargoCenter : IWAsset
 		{
 			for (int i = 0; i < _cargo.Count; i++)
 			{
-				GameObject go = _cargo[i].gameObject;
-
-				ReleaseCargoBase(go);
+				ReleaseCargoBase(_cargo[i].gameObject);
 			}
 
 			_cargo.Clear();
@@ -325,9 +323,7 @@ public class IWCargoCenter : IWAsset
 		ParkingEffect.transform.rotation = spawn.rotation;
 		ParkingEffect.SetActive(true);
 
-		ParkingHelper ph = Parking;
-
-		ph.Reset();
+		Parking.Reset();
 	}
 
 	public void Remove(CargoBase t)

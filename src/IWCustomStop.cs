@@ -10,9 +10,7 @@ public class IWCustomStop : IWAsset
 	/// </summary>
 	public override object SerializeCustom()
 	{
-		System.Collections.Generic.List<int> lst = new System.Collections.Generic.List<int>() { OppositeSide ? 1 : 0 };
-
-		return lst;
+		return new System.Collections.Generic.List<int>() { OppositeSide ? 1 : 0 };
 	}
 
 	public override void DeSerializeCustom(object custom)
@@ -21,9 +19,7 @@ public class IWCustomStop : IWAsset
 
 		if (lst != null)
 		{
-			int opp = System.Convert.ToInt32(lst[0]);
-
-			OppositeSide = (opp == 0) ? false : true;
+			OppositeSide = (System.Convert.ToInt32(lst[0]) == 0) ? false : true;
 		}
 	}
 }

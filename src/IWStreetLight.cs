@@ -10,9 +10,7 @@ public class IWStreetLight : IWAsset
 	{
 		if (IWClimate.Instance)
 		{
-			Light[] lights = GetComponentsInChildren<Light>();
-
-			foreach (Light l in lights)
+			foreach (Light l in GetComponentsInChildren<Light>())
 			{
 				l.enabled = IWClimate.Instance.Night;
 			}

@@ -152,7 +152,6 @@ public class TrafficSystem : MonoBehaviour {
         _freeVehicles = VehicleLimit - _running.size;
         if (_freeVehicles > 0 && PlayerVehicle != null)
         {
-            VehicleInputManager ic = PlayerVehicle.GetComponent<VehicleInputManager>();
             TrafficWaypoint wp = (GameManager.Instance() as CarGameManager).GetPlayerVehicleWaypoint();
             if (wp != null)
             {
@@ -397,8 +396,7 @@ public class TrafficSystem : MonoBehaviour {
 
         foreach (GameObject go in _running)
         {
-            SimpleTraffic st = go.GetComponent<SimpleTraffic>();
-            st.Suspend();
+            go.GetComponent<SimpleTraffic>().Suspend();
         }
     }
 
@@ -413,8 +411,7 @@ public class TrafficSystem : MonoBehaviour {
 
         foreach (GameObject go in _running)
         {
-            SimpleTraffic st = go.GetComponent<SimpleTraffic>();
-            st.Resume();
+            go.GetComponent<SimpleTraffic>().Resume();
         }
     }
 

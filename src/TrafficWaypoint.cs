@@ -106,8 +106,7 @@ public class TrafficWaypoint : MonoBehaviour
         if (Destinations.Length == 0)
             return null;
 
-        int idx = Random.Range(0, Destinations.Length);
-        return Destinations[idx];
+        return Destinations[Random.Range(0, Destinations.Length)];
     }
 
     /// <summary>
