@@ -44,8 +44,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Runtime.Clone(original, position, rotation);
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            T clone = (T)Runtime.Clone(original, null, null, parent);
-            return clone;
+            return (T)Runtime.Clone(original, null, null, parent);
         }
 
         public static void Destroy(Object o) => Runtime.Destroy(o, false);

@@ -194,7 +194,7 @@ namespace UnityEngine
                 copy = CloneTree(src, null, map);
                 copy.name = src.name + "(Clone)";
                 foreach (var pair in map.ToList())
-                    if (pair.Key is Component c && !(c is Transform)) Serializer.CopyFields(c, (Component)pair.Value, map);
+                    if (pair.Key is Component c && !(c is Transform)) Serializer.CopyFields(c, pair.Value, map);
                 Transform t = copy.transform;
                 if (parent != null) t.SetParent(parent, false);
                 if (pos.HasValue) t.position = pos.Value;

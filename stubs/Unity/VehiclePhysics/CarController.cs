@@ -10,7 +10,7 @@ public class CarController : MonoBehaviour
     protected Drivetrain drivetrain;
     Wheel[] _allWheels = new Wheel[0];
     bool _autoReverse;
-    float _braked;
+    float _brakeHeldTime;
 
     /// <summary>Starts as the Axles' wheels; callers extend it with a trailer's.</summary>
     public Wheel[] allWheels { get => _allWheels; set => _allWheels = value; }
@@ -37,8 +37,8 @@ public class CarController : MonoBehaviour
         {
             // Auto reverse: the brake held half a second at a standstill selects reverse, where the pedals
             // swap; the throttle at a standstill selects first again.
-            _braked = drivetrain.velo == 0f && brake > 0f && throttle <= 0f && targetGear >= drivetrain.first ? _braked + dt : 0f;
-            if (_braked >= 0.5f) { targetGear = drivetrain.firstReverse; _autoReverse = true; }
+            _brakeHeldTime = drivetrain.velo == 0f && brake > 0f && throttle <= 0f && targetGear >= drivetrain.first ? _brakeHeldTime + dt : 0f;
+            if (_brakeHeldTime >= 0.5f) { targetGear = drivetrain.firstReverse; _autoReverse = true; }
             else if (_autoReverse && drivetrain.velo == 0f && throttle > 0f) targetGear = drivetrain.first;
             _autoReverse &= targetGear == drivetrain.firstReverse;
             if (_autoReverse) (throttle, brake) = (brake, Mathf.Max(throttle, 0f));
