@@ -171,21 +171,21 @@ public class ChallengeSheet : CTSMenuSheet
 					float posnext = 1.0f;
 
 					IList rewards = challenge["rewards"] as IList;
-					foreach (IList r1 in rewards)
+					foreach (IList rewardEntry in rewards)
 					{
 						// The server sends positions as percentages, as longs. For example, 40
 						// becomes 0.4.
-						float pos = (int)((long)r1[0]) / 100.0f;
+						float pos = (int)((long)rewardEntry[0]) / 100.0f;
 						if (poscpl == 0.0f)
 						{
 							if (_mypos < pos) // upcoming reward
 							{
-								curval = (int)((long)r1[1]);
+								curval = (int)((long)rewardEntry[1]);
 								posnext = pos;
 							}
 							else // completed
 							{
-								cplreward = (int)((long)r1[1]);
+								cplreward = (int)((long)rewardEntry[1]);
 								poscpl = pos;
 
 								if (curval == -1)
@@ -193,7 +193,7 @@ public class ChallengeSheet : CTSMenuSheet
 							}
 						}
 
-						AddReward(r1);
+						AddReward(rewardEntry);
 					}
 
 					// Interpolates between the completed and upcoming reward. For example, 100 at

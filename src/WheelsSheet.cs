@@ -131,16 +131,16 @@ public class WheelsSheet : CTSMenuSheet {
     bool locked = (p.UnlockValue > _vehicle.Jobs || p.Price > _local.Funds || p.Price < 0);
 
     // check if the current wheel is owned or not
-    UILabel l1 = BuySellBtn.GetComponentInChildren<UILabel>();
+    UILabel lbl = BuySellBtn.GetComponentInChildren<UILabel>();
     if (p.Owned) {
       _vehicle.ActiveWheel = p.ID;
 
-      l1.text = "Owned";
-      l1.color = DefaultColor;
+      lbl.text = "Owned";
+      lbl.color = DefaultColor;
       ItemPrice.text = string.Empty;
     } else {
-      l1.text = "Buy";
-      l1.color = Color.green;
+      lbl.text = "Buy";
+      lbl.color = Color.green;
 
       // update locked widget
       if (p.Price > 0) {
