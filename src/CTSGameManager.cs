@@ -851,9 +851,8 @@ public class CTSGameManager : CarGameManager
         IWPlayer playerComponent = _localVehicle.AddMissingComponent<IWPlayer>();
         _vim = _localVehicle.GetComponent<VehicleInputManager>();
         this._checkFuel = true;
-        GameMenuHelper gmh = GameMenuHelper.Instance;
         // Camera indices are 0-based; the label shows them from 1.
-        gmh.CameraName.text = String.Format("{0}", this._local.DriveCam + 1);
+        GameMenuHelper.Instance.CameraName.text = String.Format("{0}", this._local.DriveCam + 1);
         PlayerInput pi = IsGamepad() ? this._gamepadInput : this.PlayerInput[(int)this._local.InputMode];
 
         GearboxType gearbox = this._local.Gearbox;
@@ -953,8 +952,7 @@ public class CTSGameManager : CarGameManager
         if (this._vim)
         {
             int result = this._vim.ChangeCamera();
-            GameMenuHelper gmh = GameMenuHelper.Instance;
-            gmh.CameraName.text = String.Format("{0}", result + 1);
+            GameMenuHelper.Instance.CameraName.text = String.Format("{0}", result + 1);
         }
     }
 
@@ -964,14 +962,12 @@ public class CTSGameManager : CarGameManager
         {
             if (this._vim.ChangeHeadlights())
             {
-                GameMenuHelper gmh = GameMenuHelper.Instance;
-                gmh.Headlights.defaultColor = Color.green;
+                GameMenuHelper.Instance.Headlights.defaultColor = Color.green;
                 this._gmh.HeadlightBeam.gameObject.SetActive(true);
             }
             else
             {
-                GameMenuHelper gmh = GameMenuHelper.Instance;
-                gmh.Headlights.defaultColor = Color.white;
+                GameMenuHelper.Instance.Headlights.defaultColor = Color.white;
                 this._gmh.HeadlightBeam.gameObject.SetActive(false);
             }
         }
@@ -990,8 +986,7 @@ public class CTSGameManager : CarGameManager
 
     public void ShowDriverCamera(bool show)
     {
-        GameMenuHelper gmh = GameMenuHelper.Instance;
-        gmh.CameraName.cachedTransform.parent.parent.gameObject.SetActive(show);
+        GameMenuHelper.Instance.CameraName.cachedTransform.parent.parent.gameObject.SetActive(show);
     }
 
     public override TrafficWaypoint GetPlayerVehicleWaypoint()
